@@ -7,8 +7,6 @@ using System.Diagnostics;
 using System.Threading;
 
 using TeltaTo;
-using FlashExpress.WAC;
-using FlashExpress.WAC.Instrumentation;
 using Fenbelor.mobile;
 using Microsoft.WindowsMobile.Status;
 using System.Drawing.Imaging;

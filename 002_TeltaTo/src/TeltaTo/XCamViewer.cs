@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.IO;
 using System.Threading;
-using X_CAM_service;
+using TeltaTo.X_CAM_service;
 using System.Drawing;
 using TeltaTo.Properties;
 using Image = System.Drawing.Image;
@@ -208,7 +208,7 @@ namespace TeltaTo
 			InitializeComponent();
 			if (!isPublic)
 			{
-				mainMenu1.MenuItems.Remove(reportUserMenuItem);
+				menuItem1.MenuItems.Remove(reportUserMenuItem);
 			}
 			this.pictureBox1.Image = Resources.teltato_splash;
 			this.Text = DispatcherState.PRODUCT;
@@ -424,9 +424,9 @@ namespace TeltaTo
 				{
                     // Long text is cut to MAX_CHARS in total. With a limit of 20, the label shows
                     // 18 characters followed by "..".
-                    if (txt.Length > ProgressView.MAX_CHARS)
+                    if (txt.Length > ProgressScreen.MAX_CHARS)
 					{
-                        txt = txt.Substring(0, ProgressView.MAX_CHARS - 2) + "..";
+                        txt = txt.Substring(0, ProgressScreen.MAX_CHARS - 2) + "..";
 					}
 					statusLabel.Text = txt;
 				}
@@ -446,9 +446,9 @@ namespace TeltaTo
 								:
 								"Slideshow";
 					connectedTo += " - " + selectedCam.Name;
-                    if (connectedTo.Length > ProgressView.MAX_CHARS)
+                    if (connectedTo.Length > ProgressScreen.MAX_CHARS)
 					{
-                        connectedTo = connectedTo.Substring(0, ProgressView.MAX_CHARS - 2) + "..";
+                        connectedTo = connectedTo.Substring(0, ProgressScreen.MAX_CHARS - 2) + "..";
 					}
 					statusLabel.Text = connectedTo;
 					pictureBox1.Image = null;

@@ -448,7 +448,7 @@ namespace Fenbelor.Mobile
         }
 
         //Encodes custom type - other types must be supported by .NET Comp.Framework
-        private static byte[] serializeStub(object obj)
+        internal static byte[] serializeStub(object obj)
         {
             Type t = obj.GetType();
             string className = t.FullName;

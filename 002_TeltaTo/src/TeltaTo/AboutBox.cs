@@ -1,0 +1,10 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;
+using TeltaTo.X_CAM_service;
+
+namespace TeltaTo
+{
+	// SKELETON: to be written.
+	public class AboutBox { public static void ShowAbout(Form owner) { } }
+}

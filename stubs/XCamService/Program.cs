@@ -1,0 +1,2 @@
+// SKELETON
+class Program { static void Main(string[] args) { } }
