@@ -88,23 +88,17 @@ namespace XCamService
 				}
 				string value;
 				if (headers.TryGetValue("Expect", out value) && value.ToLower() == "100-continue")
-				{
 					Write(stream, "HTTP/1.1 100 Continue\r\n\r\n");
-				}
 				byte[] body = new byte[headers.TryGetValue("Content-Length", out value) ? int.Parse(value) : 0];
 				for (int read = 0; read < body.Length; )
 				{
 					int count = stream.Read(body, read, body.Length - read);
 					if (count == 0)
-					{
 						throw new IOException("The request body ended early");
-					}
 					read += count;
 				}
 				if (target.StartsWith("http://"))
-				{
 					target = new Uri(target).PathAndQuery;
-				}
 				string host = headers.TryGetValue("Host", out value) ? value : "";
 				string status = "200 OK";
 				byte[] answer = new byte[0];
@@ -112,17 +106,11 @@ namespace XCamService
 				try
 				{
 					if (target == "/")
-					{
 						answer = Call(body, host.Contains(":") ? host : host + ":80");
-					}
 					else if (upload.Success)
-					{
 						Upload(long.Parse(upload.Groups[1].Value), upload.Groups[2].Value + ".ixm", body);
-					}
 					else
-					{
 						status = "404 Not Found";
-					}
 				}
 				catch (Exception e)
 				{
@@ -145,13 +133,9 @@ namespace XCamService
 			for (int b = stream.ReadByte(); b != '\n'; b = stream.ReadByte())
 			{
 				if (b < 0)
-				{
 					throw new IOException("The connection closed");
-				}
 				if (b != '\r')
-				{
 					line.Append((char)b);
-				}
 			}
 			return line.ToString();
 		}

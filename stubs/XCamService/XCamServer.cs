@@ -16,10 +16,8 @@ namespace XCamService
 		private class Account
 		{
 			public long Uid;
-			public string Name;
-			public string Password;
-			public bool AllowText = true;
-			public bool AllowVoice = true;
+			public string Name, Password;
+			public bool AllowText = true, AllowVoice = true;
 			public string AutoResponse = "Sorry, I am not accepting messages at the moment.";
 			public long[] Buddies = new long[0];
 			public List<SharedFile> Files = new List<SharedFile>();
@@ -68,16 +66,12 @@ namespace XCamService
 			Method method = (Method)br.ReadByte();
 			object[] p = new object[br.ReadByte()];
 			for (int i = 0; i < p.Length; i++)
-			{
 				p[i] = Serializer.deserialize(ms);
-			}
 			object result;
 			try
 			{
 				if (serviceID != XCamServiceClient.SERVICE_ID)
-				{
 					throw new Exception("Unknown service " + serviceID);
-				}
 				lock (state)
 				{
 					result = Invoke(method, p, host);
@@ -95,23 +89,13 @@ namespace XCamService
 		private Account Get(long uid)
 		{
 			if (uid < 1 || uid > accounts.Count)
-			{
 				throw new Exception("Unknown user " + uid);
-			}
 			return accounts[(int)uid - 1];
 		}
 
 		private List<Account> Existing(long[] uids)
 		{
-			List<Account> found = new List<Account>();
-			foreach (long uid in uids)
-			{
-				if (uid >= 1 && uid <= accounts.Count)
-				{
-					found.Add(accounts[(int)uid - 1]);
-				}
-			}
-			return found;
+			return new List<long>(uids).FindAll(x => x >= 1 && x <= accounts.Count).ConvertAll(x => accounts[(int)x - 1]);
 		}
 
 		private static WebCam Cam(Account account)
@@ -122,10 +106,18 @@ namespace XCamService
 		private static Dictionary<long, Member> Live(Account broadcaster)
 		{
 			if (broadcaster.Live == null)
-			{
 				throw new Exception(broadcaster.Name + " is not broadcasting");
-			}
 			return broadcaster.Live;
+		}
+
+		/// <summary>
+		/// The broadcaster's auto response, as a chat line for the sender uid.
+		/// </summary>
+		private static void AutoRespond(Account broadcaster, long uid)
+		{
+			Member sender;
+			if (broadcaster.Live.TryGetValue(uid, out sender))
+				sender.Chat.Add(broadcaster.Name + ": " + broadcaster.AutoResponse);
 		}
 
 		/// <summary>
@@ -139,269 +131,179 @@ namespace XCamService
 		}
 
 		/// <summary>
-		/// Runs one method under the lock; p holds the parameters in XCamServiceClient's order.
+		/// Runs one method under the lock; p holds the parameters in XCamServiceClient's order, most
+		/// of them starting with the caller's uid and the broadcaster's uid.
 		/// </summary>
 		private object Invoke(Method m, object[] p, string host)
 		{
-			string what = m.ToString();
+			string what = m.ToString(), name = p.Length > 0 ? p[0] as string : null;
+			long uid = p.Length > 0 && p[0] is long ? (long)p[0] : 0, bid = p.Length > 1 && p[1] is long ? (long)p[1] : 0;
+			Account account;
+			Dictionary<long, Member> session;
+			Member me;
+			ArrayList cams;
+			CaptureFrame frame;
+			int count;
 			switch (m)
 			{
 				case Method.GetGateway:
 					Log(what, "-> " + host);
 					return host;
 				case Method.Register:
-				{
-					string name = (string)p[0], password = (string)p[1];
-					if (String.IsNullOrEmpty(name) || String.IsNullOrEmpty(password))
-					{
+					if (String.IsNullOrEmpty(name) || String.IsNullOrEmpty((string)p[1]))
 						throw new Exception("Enter a user name and a password");
-					}
 					if (accounts.Exists(x => x.Name == name))
-					{
 						throw new Exception("The user name " + name + " is taken");
-					}
-					Account account = new Account { Uid = accounts.Count + 1, Name = name, Password = password };
+					account = new Account { Uid = accounts.Count + 1, Name = name, Password = (string)p[1] };
 					accounts.Add(account);
 					Log(what, "name=" + name + " -> uid " + account.Uid);
 					return account.Uid;
-				}
 				case Method.Login:
-				{
-					Account account = accounts.Find(x => x.Name == (string)p[0]);
+					account = accounts.Find(x => x.Name == name);
 					if (account == null || account.Password != (string)p[1])
-					{
 						throw new Exception("Wrong user name or password");
-					}
-					Log(what, "name=" + account.Name + " -> uid " + account.Uid);
+					Log(what, "name=" + name + " -> uid " + account.Uid);
 					return account.Uid;
-				}
 				case Method.GetPublicCamStats:
-				{
 					string[] stats = { accounts.FindAll(x => x.Live != null).Count.ToString(), accounts.Count.ToString() };
 					Log(what, "cat=" + p[0] + " -> live " + stats[0] + ", all " + stats[1]);
 					return stats;
-				}
 				case Method.GetPublicCams:
-				{
 					string filter = (string)p[1];
-					ArrayList cams = new ArrayList();
-					foreach (Account account in accounts)
-					{
-						if (filter == null || account.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)
-						{
-							cams.Add(Cam(account));
-						}
-					}
+					cams = new ArrayList(accounts.FindAll(x => filter == null || x.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).ConvertAll(Cam));
 					Log(what, "cat=" + p[0] + " filter=" + filter + " -> " + cams.Count + " cams");
 					return cams;
-				}
 				case Method.GetAvailableBroadcasters:
-				{
-					long uid = (long)p[0], self = Math.Abs(uid);
-					List<Account> buddies = Existing(self >= 1 && self <= accounts.Count ? Get(self).Buddies : new long[0]);
-					int live = buddies.FindAll(x => x.Live != null).Count;
-					ArrayList result = new ArrayList { live, buddies.Count };
+					// A negative uid (MainUI's poll) asks for the two counts alone.
+					List<Account> buddies = Existing(Math.Abs(uid) >= 1 && Math.Abs(uid) <= accounts.Count ? Get(Math.Abs(uid)).Buddies : new long[0]);
+					count = buddies.FindAll(x => x.Live != null).Count;
+					cams = new ArrayList { count, buddies.Count };
 					if (uid >= 0)
-					{
-						result.AddRange(buddies.ConvertAll(Cam));
-					}
-					Log(what, "uid=" + uid + " -> live " + live + ", all " + buddies.Count);
-					return result;
-				}
-				case Method.GetWebCams:
-				{
-					long uid = (long)p[0];
-					long[] uids = (long[])p[1] ?? new long[0];
-					Get(uid).Buddies = uids;
-					ArrayList cams = new ArrayList(Existing(uids).ConvertAll(Cam));
-					Log(what, "uid=" + uid + " uids=" + String.Join(",", uids) + " -> " + cams.Count + " cams");
+						cams.AddRange(buddies.ConvertAll(Cam));
+					Log(what, "uid=" + uid + " -> live " + count + ", all " + buddies.Count);
 					return cams;
-				}
+				case Method.GetWebCams:
+					Get(uid).Buddies = (long[])p[1] ?? new long[0];
+					cams = new ArrayList(Existing(Get(uid).Buddies).ConvertAll(Cam));
+					Log(what, "uid=" + uid + " uids=" + String.Join(",", Get(uid).Buddies) + " -> " + cams.Count + " cams");
+					return cams;
 				case Method.StartBroadcast:
-				{
-					long uid = (long)p[0];
-					Get(uid).Live = new Dictionary<long, Member>();
-					Get(uid).Live[uid] = new Member();
+					Get(uid).Live = new Dictionary<long, Member> { { uid, new Member() } };
 					Log(what, "uid=" + uid);
 					return null;
-				}
 				case Method.StopBroadcast:
-					Get((long)p[0]).Live = null;
-					Log(what, "uid=" + p[0]);
+					Get(uid).Live = null;
+					Log(what, "uid=" + uid);
 					return null;
 				case Method.ConnectToBroadcaster:
-				{
-					long uid = (long)p[0];
-					Dictionary<long, Member> session = Live(Get((long)p[1]));
+					session = Live(Get(bid));
 					if (!session.ContainsKey(uid))
-					{
 						session[uid] = new Member();
-					}
-					Log(what, "uid=" + uid + " bid=" + p[1] + " -> " + (session.Count - 1) + " viewers");
+					Log(what, "uid=" + uid + " bid=" + bid + " -> " + (session.Count - 1) + " viewers");
 					return 0;
-				}
 				case Method.DisconnectFromBroadcaster:
-				{
-					Account broadcaster = Get((long)p[1]);
-					if (broadcaster.Live != null)
-					{
-						broadcaster.Live.Remove((long)p[0]);
-					}
-					Log(what, "uid=" + p[0] + " bid=" + p[1]);
+					if (Get(bid).Live != null)
+						Get(bid).Live.Remove(uid);
+					Log(what, "uid=" + uid + " bid=" + bid);
 					return null;
-				}
 				case Method.SendFrames:
-				{
-					long uid = (long)p[0];
-					byte[] images = (byte[])p[1];
-					Dictionary<long, Member> session = Live(Get(uid));
-					BinaryReader br = new BinaryReader(new MemoryStream(images));
-					int count = images.Length == 0 ? 0 : br.ReadByte();
+					session = Live(Get(uid));
+					BinaryReader br = new BinaryReader(new MemoryStream((byte[])p[1]));
+					count = ((byte[])p[1]).Length == 0 ? 0 : br.ReadByte();
 					for (int i = 0; i < count; i++)
 					{
 						byte[] jpeg = br.ReadBytes(br.ReadInt16());
 						foreach (KeyValuePair<long, Member> viewer in session)
 						{
 							if (viewer.Key != uid)
-							{
 								viewer.Value.Frames.Enqueue(jpeg);
-								if (viewer.Value.Frames.Count > MAX_FRAMES)
-								{
-									viewer.Value.Frames.Dequeue();
-								}
-							}
+							if (viewer.Value.Frames.Count > MAX_FRAMES)
+								viewer.Value.Frames.Dequeue();
 						}
 					}
-					CaptureFrame frame = Take(session[uid], new byte[0]);
+					frame = Take(session[uid], new byte[0]);
 					Log(what, "uid=" + uid + " images=" + count + " viewers=" + (session.Count - 1) + " -> chat " + frame.ChatText.Length + ", voice " + frame.VoiceMessageWaiting);
 					return frame;
-				}
 				case Method.GetNextFrame:
-				{
-					long uid = (long)p[0];
-					Account broadcaster = Get((long)p[1]);
+					// Waits up to 1 s for something new, since the viewer polls again at once after an empty answer.
+					account = Get(bid);
 					DateTime end = DateTime.Now.AddSeconds(1);
-					Member me;
 					while (true)
 					{
-						if (broadcaster.Live == null || !broadcaster.Live.TryGetValue(uid, out me))
-						{
+						if (account.Live == null || !account.Live.TryGetValue(uid, out me))
 							throw new Exception("The broadcast has ended");
-						}
 						TimeSpan left = end - DateTime.Now;
 						if (me.Frames.Count > 0 || me.Chat.Count > 0 || me.Voice.Count > 0 || left <= TimeSpan.Zero)
-						{
 							break;
-						}
 						Monitor.Wait(state, left);
 					}
-					int count = Math.Min(me.Frames.Count, 255);
+					count = Math.Min(me.Frames.Count, 255);
 					MemoryStream ms = new MemoryStream();
 					BinaryWriter bw = new BinaryWriter(ms);
-					if (count > 0)
-					{
-						bw.Write((byte)count);
-					}
+					bw.Write((byte)count);
 					for (int i = 0; i < count; i++)
 					{
 						byte[] jpeg = me.Frames.Dequeue();
 						bw.Write((short)jpeg.Length);
 						bw.Write(jpeg);
 					}
-					CaptureFrame frame = Take(me, ms.ToArray());
-					Log(what, "uid=" + uid + " bid=" + p[1] + " flags=" + p[2] + " -> images " + count + ", chat " + frame.ChatText.Length + ", voice " + frame.VoiceMessageWaiting);
+					// No images: an empty array, so the viewer polls again at once.
+					frame = Take(me, count == 0 ? new byte[0] : ms.ToArray());
+					Log(what, "uid=" + uid + " bid=" + bid + " flags=" + p[2] + " -> images " + count + ", chat " + frame.ChatText.Length + ", voice " + frame.VoiceMessageWaiting);
 					return frame;
-				}
 				case Method.BroadcastText:
-				{
-					Account sender = Get((long)p[0]), broadcaster = Get((long)p[1]);
-					Dictionary<long, Member> session = Live(broadcaster);
-					Member me;
-					if (broadcaster.AllowText)
-					{
-						foreach (Member member in session.Values)
-						{
-							member.Chat.Add(sender.Name + ": " + p[2]);
-						}
-					}
-					else if (session.TryGetValue(sender.Uid, out me))
-					{
-						me.Chat.Add(broadcaster.Name + ": " + broadcaster.AutoResponse);
-					}
-					Log(what, "uid=" + p[0] + " bid=" + p[1] + " text=" + p[2] + (broadcaster.AllowText ? "" : " -> auto response"));
-					return null;
-				}
-				case Method.SendVoiceMessage:
-				{
-					long uid = (long)p[0];
-					int to = (int)p[3], sent = 0;
-					Account broadcaster = Get((long)p[1]);
-					Dictionary<long, Member> session = Live(broadcaster);
-					Member me;
-					if (!broadcaster.AllowVoice)
-					{
-						if (session.TryGetValue(uid, out me))
-						{
-							me.Chat.Add(broadcaster.Name + ": " + broadcaster.AutoResponse);
-						}
-					}
+					account = Get(bid);
+					session = Live(account);
+					if (!account.AllowText)
+						AutoRespond(account, uid);
 					else
-					{
+						foreach (Member member in session.Values)
+							member.Chat.Add(Get(uid).Name + ": " + p[2]);
+					Log(what, "uid=" + uid + " bid=" + bid + " text=" + p[2] + (account.AllowText ? "" : " -> auto response"));
+					return null;
+				case Method.SendVoiceMessage:
+					account = Get(bid);
+					session = Live(account);
+					count = 0;
+					if (!account.AllowVoice)
+						AutoRespond(account, uid);
+					else
 						foreach (KeyValuePair<long, Member> member in session)
 						{
-							if (to == -1 ? member.Key != uid : member.Key == to)
+							if ((int)p[3] == -1 ? member.Key != uid : member.Key == (int)p[3])
 							{
 								member.Value.Voice.Enqueue((byte[])p[2]);
-								sent++;
+								count++;
 							}
 						}
-					}
-					Log(what, "uid=" + uid + " bid=" + p[1] + " bytes=" + ((byte[])p[2]).Length + " to=" + to + (broadcaster.AllowVoice ? " -> " + sent + " members" : " -> auto response"));
+					Log(what, "uid=" + uid + " bid=" + bid + " bytes=" + ((byte[])p[2]).Length + " to=" + p[3] + (account.AllowVoice ? " -> " + count + " members" : " -> auto response"));
 					return null;
-				}
 				case Method.GetNextAudioMessage:
-				{
-					Account broadcaster = Get((long)p[1]);
-					Member me;
-					byte[] wav = broadcaster.Live != null && broadcaster.Live.TryGetValue((long)p[0], out me) && me.Voice.Count > 0 ? me.Voice.Dequeue() : new byte[0];
-					Log(what, "uid=" + p[0] + " bid=" + p[1] + " -> " + wav.Length + " bytes");
+					byte[] wav = Get(bid).Live != null && Get(bid).Live.TryGetValue(uid, out me) && me.Voice.Count > 0 ? me.Voice.Dequeue() : new byte[0];
+					Log(what, "uid=" + uid + " bid=" + bid + " -> " + wav.Length + " bytes");
 					return wav;
-				}
 				case Method.SetMessageSettings:
-				{
-					Account account = Get((long)p[0]);
+					account = Get(uid);
 					account.AllowText = (bool)p[1];
 					account.AllowVoice = (bool)p[2];
 					account.AutoResponse = (string)p[3];
-					Log(what, "uid=" + p[0] + " text=" + p[1] + " voice=" + p[2] + " autoResponse=" + p[3]);
+					Log(what, "uid=" + uid + " text=" + p[1] + " voice=" + p[2] + " autoResponse=" + p[3]);
 					return null;
-				}
 				case Method.GetSharedFiles:
-				{
-					ArrayList files = new ArrayList(Get((long)p[0]).Files);
-					Log(what, "uid=" + p[0] + " -> " + files.Count + " files");
-					return files;
-				}
+					Log(what, "uid=" + uid + " -> " + Get(uid).Files.Count + " files");
+					return new ArrayList(Get(uid).Files);
 				case Method.ReportAbuse:
-				{
-					string report = Get((long)p[0]).Name + " reports " + Get((long)p[1]).Name;
-					reports.Add(report);
-					Log(what, "uid=" + p[0] + " cam=" + p[1] + ": " + report);
+					reports.Add(Get(uid).Name + " reports " + Get(bid).Name);
+					Log(what, "uid=" + uid + " cam=" + bid + ": " + reports[reports.Count - 1]);
 					return null;
-				}
 				case Method.GetNewestVersion:
-				{
-					string url = newestVersion != null && new Version(newestVersion) > new Version((string)p[0]) ? downloadUrl : null;
-					Log(what, "version=" + p[0] + " -> " + (url ?? "none"));
+					string url = newestVersion != null && new Version(newestVersion) > new Version(name) ? downloadUrl : null;
+					Log(what, "version=" + name + " -> " + (url ?? "none"));
 					return url;
-				}
 				case Method.Invite:
-				{
-					string invitation = "invitation from " + Get((long)p[0]).Name + " to " + p[1] + " by " + ((bool)p[2] ? "SMS" : "email");
-					invitations.Add(invitation);
-					Log(what, "uid=" + p[0] + ": " + invitation);
+					invitations.Add("invitation from " + Get(uid).Name + " to " + p[1] + " by " + ((bool)p[2] ? "SMS" : "email"));
+					Log(what, "uid=" + uid + ": " + invitations[invitations.Count - 1]);
 					return null;
-				}
 				default:
 					throw new Exception("Unknown method " + (int)m);
 			}
