@@ -22,7 +22,7 @@ namespace XCamService
 			public long[] Buddies = new long[0];
 			public List<SharedFile> Files = new List<SharedFile>();
 			/// <summary>
-			/// The live broadcast, null when not broadcasting.
+			/// The live broadcast: its members (the broadcaster and the viewers) by uid; null when not broadcasting.
 			/// </summary>
 			public Dictionary<long, Member> Live;
 		}
