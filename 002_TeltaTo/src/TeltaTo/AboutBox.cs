@@ -1,10 +1,17 @@
 using System;
-using System.Collections;
 using System.Windows.Forms;
-using TeltaTo.X_CAM_service;
 
 namespace TeltaTo
 {
-	// SKELETON: to be written.
-	public class AboutBox { public static void ShowAbout(Form owner) { } }
+	/// <summary>
+	/// Shows the product's name and version.
+	/// </summary>
+	public class AboutBox
+	{
+		public static void ShowAbout(Form owner)
+		{
+			string version = typeof(AboutBox).Assembly.GetName().Version.ToString();
+			MessageBox.Show(owner, DispatcherState.PRODUCT + "\r\nVersion " + version, DispatcherState.PRODUCT);
+		}
+	}
 }

@@ -1,10 +1,14 @@
 using System;
-using System.Collections;
-using System.Windows.Forms;
-using TeltaTo.X_CAM_service;
 
 namespace TeltaTo
 {
-	// SKELETON: to be written.
-	public class InviteSMSForm : Form { }
+	/// <summary>
+	/// InviteContactForm for a phone number: the invitation goes by SMS.
+	/// </summary>
+	public class InviteSMSForm : InviteContactForm
+	{
+		public InviteSMSForm() : base(true)
+		{
+		}
+	}
 }
