@@ -97,6 +97,8 @@ namespace TeltaTo
 		{
 			InitializeComponent();
 			Text = DispatcherState.PRODUCT;
+			// Without a selection set here the text box selects all its text when it gets the focus.
+			helpTB.Select(0, 0);
 		}
 
 		private void backMenuItem_Click(object sender, EventArgs e)
