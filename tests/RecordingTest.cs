@@ -1,0 +1,112 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using IX_Cam_Recorder;
+using TeltaTo;
+using Xunit;
+
+// Records through BroadcasterView from the camera stand-in and plays the file with PlaybackScreen.
+public class RecordingTest
+{
+	static readonly Color[] colors = { Color.Red, Color.Lime, Color.Blue };
+
+	static object Get(object o, string name)
+	{
+		return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+	}
+
+	static string dir;
+
+	// Sets up a fresh ApplicationData and a camera folder of three coloured images.
+	static void Setup()
+	{
+		if (dir != null) Directory.Delete(dir, true);
+		dir = Path.Combine(Path.GetTempPath(), "rec" + Guid.NewGuid().ToString("N"));
+		string cam = Path.Combine(dir, "cam");
+		Directory.CreateDirectory(cam);
+		for (int i = 0; i < colors.Length; i++)
+		{
+			using (Bitmap b = new Bitmap(64, 48))
+			{
+				using (Graphics g = Graphics.FromImage(b)) g.Clear(colors[i]);
+				b.Save(Path.Combine(cam, i + ".png"));
+			}
+		}
+		Environment.SetEnvironmentVariable("CAMERA_DIR", cam);
+		// Without MONO_IOMAP the recording's backslash path is one file name inside dir.
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "cfg"));
+		File.WriteAllText(Path.Combine(dir, "track"), "52.5 13.4 10\n");
+		Environment.SetEnvironmentVariable("GPS_TRACK", Path.Combine(dir, "track"));
+	}
+
+	static void Pump(int ms)
+	{
+		for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(20))
+			Application.DoEvents();
+	}
+
+	// Records frames, then returns the one recording's path.
+	static string Record(int frames)
+	{
+		DispatcherState.liveBroadcast = false;
+		BroadcasterView view = new BroadcasterView();
+		view.Show();
+		while ((int)Get(view, "frameCount") < frames) Pump(100);
+		Pump(600);
+		Assert.StartsWith("Recording: ", ((Label)Get(view, "statusLabel")).Text);
+		Assert.NotNull(((PictureBox)Get(view, "pictureBox1")).Image);
+		view.Close();
+		view.Dispose();
+		string[] files = Directory.GetFiles(dir, "*.ixm", SearchOption.AllDirectories);
+		Assert.Single(files);
+		return files[0];
+	}
+
+	// Plays the file tick by tick; checks each frame's colour and returns the top label per tick.
+	static string[] Play(string file)
+	{
+		PlaybackScreen ps = new PlaybackScreen();
+		ps.DoPlayback(file);
+		int n = (int)Get(ps, "nFrames");
+		Assert.True(n >= 4, "frames: " + n);
+		MethodInfo tick = typeof(PlaybackScreen).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
+		string[] shown = new string[n];
+		for (int i = 0; i < n; i++)
+		{
+			tick.Invoke(ps, new object[] { null, EventArgs.Empty });
+			Assert.False((bool)Get(ps, "stop"), ((Label)Get(ps, "topLabel")).Text);
+			Color c = ((Bitmap)((PictureBox)Get(ps, "pictureBox1")).Image).GetPixel(88, 72);
+			Color want = colors[i % 3];
+			Assert.True(Math.Abs(c.R - want.R) + Math.Abs(c.G - want.G) + Math.Abs(c.B - want.B) < 60, "frame " + i + ": " + c);
+			shown[i] = ((Label)Get(ps, "topLabel")).Text + " / " + ((Label)Get(ps, "bottomLabel")).Text;
+		}
+		tick.Invoke(ps, new object[] { null, EventArgs.Empty });
+		Assert.Equal("End of broadcast", ((Label)Get(ps, "topLabel")).Text);
+		ps.Dispose();
+		return shown;
+	}
+
+	[Fact]
+	public void RecordsAndPlaysWithAndWithoutGps()
+	{
+		Setup();
+		DispatcherState.useGps = true;
+		GPSHelper.Init();
+		for (int i = 0; i < 50 && GPSHelper.GetInstance().Position == null; i++) Thread.Sleep(100);
+		string[] shown = Play(Record(4));
+		GPSHelper.Dispose();
+		// The reader shows the fix of the frame before.
+		Assert.StartsWith("Long: .0000 Lat: .0000", shown[0]);
+		for (int i = 1; i < shown.Length; i++)
+			Assert.StartsWith("Long: 13.4000 Lat: 52.5000 / Speed: 11.51", shown[i]);
+
+		Setup();
+		DispatcherState.useGps = false;
+		shown = Play(Record(4));
+		Assert.All(shown, s => Assert.StartsWith("Long: .0000 Lat: .0000", s));
+		Directory.Delete(dir, true);
+	}
+}
