@@ -6,9 +6,13 @@ using System.Threading;
 using System.Windows.Forms;
 using IX_Cam_Recorder;
 using TeltaTo;
+using TeltaTo.X_CAM_service;
+using XCamService;
 using Xunit;
 
-// Records through BroadcasterView from the camera stand-in and plays the file with PlaybackScreen.
+// Records through BroadcasterView from the camera stand-in and plays the file with PlaybackScreen;
+// broadcasts live to the service stand-in.
+[Collection("DispatcherState")]
 public class RecordingTest
 {
 	static readonly Color[] colors = { Color.Red, Color.Lime, Color.Blue };
@@ -23,7 +27,7 @@ public class RecordingTest
 	// Sets up a fresh ApplicationData and a camera folder of three coloured images.
 	static void Setup()
 	{
-		if (dir != null) Directory.Delete(dir, true);
+		if (dir != null && Directory.Exists(dir)) Directory.Delete(dir, true);
 		dir = Path.Combine(Path.GetTempPath(), "rec" + Guid.NewGuid().ToString("N"));
 		string cam = Path.Combine(dir, "cam");
 		Directory.CreateDirectory(cam);
@@ -107,6 +111,41 @@ public class RecordingTest
 		DispatcherState.useGps = false;
 		shown = Play(Record(4));
 		Assert.All(shown, s => Assert.StartsWith("Long: .0000 Lat: .0000", s));
+		Directory.Delete(dir, true);
+	}
+
+	[Fact]
+	public void BroadcastsLiveAndShowsChat()
+	{
+		Setup();
+		XCamServer server = new XCamServer(null, null);
+		DispatcherState.connectionURL = "127.0.0.1:" + server.Start(0);
+		XCamServiceClient service = DispatcherState.service;
+		long ann = service.Register("ann", "pw"), bob = service.Register("bob", "pw");
+		DispatcherState.UID = ann;
+		DispatcherState.liveBroadcast = true;
+		Database.GetInstance().AllowText = true;
+		BroadcasterView view = new BroadcasterView();
+		view.Show();
+		for (int i = 0; ; i++)
+		{
+			Pump(200);
+			try { service.ConnectToBroadcaster(bob, ann); break; }
+			catch (Exception) { if (i == 20) throw; }
+		}
+		CaptureFrame frame = service.GetNextFrame(bob, ann, 5);
+		for (int i = 0; i < 20 && frame.Images.Length == 0; i++) { Pump(200); frame = service.GetNextFrame(bob, ann, 5); }
+		Assert.True(frame.Images[0] > 0);
+		new Bitmap(new MemoryStream(frame.Images, 3, BitConverter.ToInt16(frame.Images, 1))).Dispose();
+		service.BroadcastText(bob, ann, "hello there");
+		Pump(1500);
+		Assert.Equal("bob: hello there", ((Label)Get(view, "statusLabel")).Text);
+		view.Close();
+		view.Dispose();
+		Assert.Throws<Exception>(() => service.GetNextFrame(bob, ann, 5));
+		server.Stop();
+		DispatcherState.liveBroadcast = false;
+		DispatcherState.UID = 0;
 		Directory.Delete(dir, true);
 	}
 }
