@@ -1,10 +1,29 @@
 using System;
-using System.Collections;
-using System.Windows.Forms;
-using TeltaTo.X_CAM_service;
+using System.IO;
+using System.Media;
 
 namespace TeltaTo
 {
-	// SKELETON: to be written.
-	public class AudioHelper { public AudioHelper(byte[] wav) { } public void PlayBack() { } }
+	/// <summary>
+	/// Plays a Live Talk message, a WAV held in memory.
+	/// </summary>
+	public class AudioHelper
+	{
+		private byte[] wav;
+
+		public AudioHelper(byte[] wav)
+		{
+			this.wav = wav;
+		}
+
+		/// <summary>
+		/// Returns when the sound has played; callers run it on their worker threads.
+		/// </summary>
+		public void PlayBack()
+		{
+			SoundPlayer player = new SoundPlayer(new MemoryStream(wav));
+			player.PlaySync();
+			player.Dispose();
+		}
+	}
 }

@@ -1,0 +1,150 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using TeltaTo;
+using TeltaTo.X_CAM_service;
+using Xunit;
+
+public class ViewerTest
+{
+	static ViewerTest()
+	{
+		// Database saves under ApplicationData: keep it out of the runner's home.
+		string dir = Path.Combine(Path.GetTempPath(), "viewertest" + Guid.NewGuid());
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
+	}
+
+	static object Get(object o, string field)
+	{
+		return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+	}
+
+	static void Click(object o, string handler)
+	{
+		o.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, EventArgs.Empty });
+	}
+
+	/// <summary>
+	/// A 16-bit mono WAV of 8000 Hz whose samples are the bytes 0, 1, 2, ...
+	/// </summary>
+	static byte[] Wav(int dataLength, out byte[] samples)
+	{
+		samples = new byte[dataLength];
+		for (int i = 0; i < dataLength; i++)
+		{
+			samples[i] = (byte)i;
+		}
+		MemoryStream ms = new MemoryStream();
+		BinaryWriter w = new BinaryWriter(ms);
+		w.Write("RIFF".ToCharArray()); w.Write(36 + dataLength); w.Write("WAVEfmt ".ToCharArray());
+		w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+		w.Write("data".ToCharArray()); w.Write(dataLength); w.Write(samples);
+		return ms.ToArray();
+	}
+
+	[Fact]
+	public void VoiceMessageIsAWavOfTheMicrophoneSamples()
+	{
+		byte[] samples;
+		string mic = Path.GetTempFileName();
+		File.WriteAllBytes(mic, Wav(32000, out samples));
+		Environment.SetEnvironmentVariable("MIC_WAV", mic);
+		VoiceMessageScreen frm = new VoiceMessageScreen(5);
+		Click(frm, "recordMenuItem_Click");
+		Thread.Sleep(500);
+		Click(frm, "recordMenuItem_Click");
+
+		Assert.False(frm.Cancelled);
+		BinaryReader r = new BinaryReader(new MemoryStream(frm.AudioData));
+		Assert.Equal("RIFF", new string(r.ReadChars(4)));
+		Assert.Equal(frm.AudioData.Length - 8, r.ReadInt32());
+		Assert.Equal("WAVEfmt ", new string(r.ReadChars(8)));
+		Assert.Equal(16, r.ReadInt32());
+		Assert.Equal(1, r.ReadInt16());
+		Assert.Equal(1, r.ReadInt16());
+		Assert.Equal(8000, r.ReadInt32());
+		Assert.Equal(16000, r.ReadInt32());
+		Assert.Equal(2, r.ReadInt16());
+		Assert.Equal(16, r.ReadInt16());
+		Assert.Equal("data", new string(r.ReadChars(4)));
+		int length = r.ReadInt32();
+		Assert.Equal(frm.AudioData.Length - 44, length);
+		// Half a second at 16000 bytes a second, less than the whole file.
+		Assert.InRange(length, 7000, 31999);
+		byte[] expected = new byte[length];
+		Array.Copy(samples, expected, length);
+		Assert.Equal(expected, r.ReadBytes(length));
+		frm.Dispose();
+	}
+
+	[Fact]
+	public void CancelledRecordingGivesNoAudio()
+	{
+		byte[] samples;
+		string mic = Path.GetTempFileName();
+		File.WriteAllBytes(mic, Wav(16000, out samples));
+		Environment.SetEnvironmentVariable("MIC_WAV", mic);
+		VoiceMessageScreen frm = new VoiceMessageScreen(5);
+		Click(frm, "recordMenuItem_Click");
+		Click(frm, "cancelMenuItem_Click");
+		Assert.True(frm.Cancelled);
+		Assert.Null(frm.AudioData);
+	}
+
+	[Fact]
+	public void ChatSendsTheLineButNotAnEmptyOne()
+	{
+		ChatScreen chat = new ChatScreen(new string[] { "new", "old" }, 5);
+		Assert.Equal("new\r\nold", ((TextBox)Get(chat, "historyTB")).Text);
+		Click(chat, "sendMenuItem_Click");
+		Assert.Null(chat.Message);
+
+		chat = new ChatScreen(new string[0], 5);
+		((TextBox)Get(chat, "messageTB")).Text = "hello";
+		Click(chat, "sendMenuItem_Click");
+		Assert.Equal("hello", chat.Message);
+	}
+
+	[Fact]
+	public void RemoveTakesTheCamOutOfTheFavourites()
+	{
+		Database db = Database.GetInstance();
+		WebCam cam = new WebCam { Uid = 424242, Name = "fav", Online = true };
+		db.AddFavorite(cam);
+		ArrayList favs = new ArrayList(db.Favorites);
+		IXCamList list = new IXCamList(favs, false, true);
+		list.Show();
+		ListView view = (ListView)Get(list, "listView1");
+		int rows = view.Items.Count;
+		view.Items[favs.IndexOf(cam)].Selected = true;
+		Click(list, "removeMenuItem_Click");
+
+		Assert.Equal(rows - 1, view.Items.Count);
+		Assert.False(favs.Contains(cam));
+		foreach (WebCam fav in db.Favorites)
+		{
+			Assert.NotEqual(424242, fav.Uid);
+		}
+		list.Dispose();
+	}
+
+	[Fact]
+	public void AudioHelperPlaysAndReturns()
+	{
+		// Without a null sound device PlaySync never returns on a machine with no sound card.
+		string conf = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/alsa-null.conf"));
+		if (!File.Exists(conf))
+		{
+			return;
+		}
+		Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", conf);
+		byte[] samples;
+		AudioHelper ah = new AudioHelper(Wav(1600, out samples));
+		Thread t = new Thread(ah.PlayBack);
+		t.Start();
+		Assert.True(t.Join(10000));
+	}
+}
