@@ -46,10 +46,9 @@ public class RecordingTest
 		Environment.SetEnvironmentVariable("GPS_TRACK", Path.Combine(dir, "track"));
 	}
 
-	static void Pump(int ms)
+	static void Tick(object form)
 	{
-		for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(20))
-			Application.DoEvents();
+		form.GetType().GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
 	}
 
 	// Records frames, then returns the one recording's path.
@@ -58,8 +57,8 @@ public class RecordingTest
 		DispatcherState.liveBroadcast = false;
 		BroadcasterView view = new BroadcasterView();
 		view.Show();
-		while ((int)Get(view, "frameCount") < frames) Pump(100);
-		Pump(600);
+		while ((int)Get(view, "frameCount") < frames) Thread.Sleep(100);
+		Tick(view);
 		Assert.StartsWith("Recording: ", ((Label)Get(view, "statusLabel")).Text);
 		Assert.NotNull(((PictureBox)Get(view, "pictureBox1")).Image);
 		view.Close();
@@ -76,18 +75,17 @@ public class RecordingTest
 		ps.DoPlayback(file);
 		int n = (int)Get(ps, "nFrames");
 		Assert.True(n >= 4, "frames: " + n);
-		MethodInfo tick = typeof(PlaybackScreen).GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
 		string[] shown = new string[n];
 		for (int i = 0; i < n; i++)
 		{
-			tick.Invoke(ps, new object[] { null, EventArgs.Empty });
+			Tick(ps);
 			Assert.False((bool)Get(ps, "stop"), ((Label)Get(ps, "topLabel")).Text);
 			Color c = ((Bitmap)((PictureBox)Get(ps, "pictureBox1")).Image).GetPixel(88, 72);
 			Color want = colors[i % 3];
 			Assert.True(Math.Abs(c.R - want.R) + Math.Abs(c.G - want.G) + Math.Abs(c.B - want.B) < 60, "frame " + i + ": " + c);
 			shown[i] = ((Label)Get(ps, "topLabel")).Text + " / " + ((Label)Get(ps, "bottomLabel")).Text;
 		}
-		tick.Invoke(ps, new object[] { null, EventArgs.Empty });
+		Tick(ps);
 		Assert.Equal("End of broadcast", ((Label)Get(ps, "topLabel")).Text);
 		ps.Dispose();
 		return shown;
@@ -129,16 +127,17 @@ public class RecordingTest
 		view.Show();
 		for (int i = 0; ; i++)
 		{
-			Pump(200);
+			Thread.Sleep(200);
 			try { service.ConnectToBroadcaster(bob, ann); break; }
 			catch (Exception) { if (i == 20) throw; }
 		}
 		CaptureFrame frame = service.GetNextFrame(bob, ann, 5);
-		for (int i = 0; i < 20 && frame.Images.Length == 0; i++) { Pump(200); frame = service.GetNextFrame(bob, ann, 5); }
+		for (int i = 0; i < 20 && frame.Images.Length == 0; i++) { Thread.Sleep(200); frame = service.GetNextFrame(bob, ann, 5); }
 		Assert.True(frame.Images[0] > 0);
 		new Bitmap(new MemoryStream(frame.Images, 3, BitConverter.ToInt16(frame.Images, 1))).Dispose();
 		service.BroadcastText(bob, ann, "hello there");
-		Pump(1500);
+		Thread.Sleep(1500);
+		Tick(view);
 		Assert.Equal("bob: hello there", ((Label)Get(view, "statusLabel")).Text);
 		view.Close();
 		view.Dispose();

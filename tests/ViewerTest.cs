@@ -8,6 +8,7 @@ using TeltaTo;
 using TeltaTo.X_CAM_service;
 using Xunit;
 
+[Collection("DispatcherState")]
 public class ViewerTest
 {
 	static ViewerTest()
