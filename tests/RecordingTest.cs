@@ -117,6 +117,7 @@ public class RecordingTest
 	{
 		Setup();
 		XCamServer server = new XCamServer(null, null);
+		string savedURL = DispatcherState.connectionURL;
 		DispatcherState.connectionURL = "127.0.0.1:" + server.Start(0);
 		XCamServiceClient service = DispatcherState.service;
 		long ann = service.Register("ann", "pw"), bob = service.Register("bob", "pw");
@@ -143,6 +144,7 @@ public class RecordingTest
 		view.Dispose();
 		Assert.Throws<Exception>(() => service.GetNextFrame(bob, ann, 5));
 		server.Stop();
+		DispatcherState.connectionURL = savedURL;
 		DispatcherState.liveBroadcast = false;
 		DispatcherState.UID = 0;
 		Directory.Delete(dir, true);
