@@ -101,7 +101,6 @@ namespace TeltaTo
 		{
 			InitializeComponent();
 			Text = DispatcherState.PRODUCT;
-			statusLabel.Width = Width - 8;
 		}
 
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
