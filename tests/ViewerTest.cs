@@ -8,14 +8,10 @@ using TeltaTo;
 using TeltaTo.X_CAM_service;
 using Xunit;
 
+// Shares the process environment and Database with the other tests that set them.
+[Collection("DispatcherState")]
 public class ViewerTest
 {
-	static ViewerTest()
-	{
-		// Database saves under ApplicationData: keep it out of the runner's home.
-		string dir = Path.Combine(Path.GetTempPath(), "viewertest" + Guid.NewGuid());
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", dir);
-	}
 
 	static object Get(object o, string field)
 	{
@@ -111,6 +107,8 @@ public class ViewerTest
 	[Fact]
 	public void RemoveTakesTheCamOutOfTheFavourites()
 	{
+		// Database saves under ApplicationData: keep it out of the runner's home.
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "viewertest" + Guid.NewGuid()));
 		Database db = Database.GetInstance();
 		WebCam cam = new WebCam { Uid = 424242, Name = "fav", Online = true };
 		db.AddFavorite(cam);
