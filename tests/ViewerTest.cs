@@ -50,6 +50,7 @@ public class ViewerTest
 		Environment.SetEnvironmentVariable("MIC_WAV", mic);
 		VoiceMessageScreen frm = new VoiceMessageScreen(5);
 		Click(frm, "recordMenuItem_Click");
+		File.Delete(mic);
 		Thread.Sleep(500);
 		Click(frm, "recordMenuItem_Click");
 
@@ -85,6 +86,7 @@ public class ViewerTest
 		Environment.SetEnvironmentVariable("MIC_WAV", mic);
 		VoiceMessageScreen frm = new VoiceMessageScreen(5);
 		Click(frm, "recordMenuItem_Click");
+		File.Delete(mic);
 		Click(frm, "cancelMenuItem_Click");
 		Assert.True(frm.Cancelled);
 		Assert.Null(frm.AudioData);
@@ -108,7 +110,8 @@ public class ViewerTest
 	public void RemoveTakesTheCamOutOfTheFavourites()
 	{
 		// Database saves under ApplicationData: keep it out of the runner's home.
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "viewertest" + Guid.NewGuid()));
+		string dir = Path.Combine(Path.GetTempPath(), "viewertest" + Guid.NewGuid());
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(dir, "cfg"));
 		Database db = Database.GetInstance();
 		WebCam cam = new WebCam { Uid = 424242, Name = "fav", Online = true };
 		db.AddFavorite(cam);
@@ -127,6 +130,7 @@ public class ViewerTest
 			Assert.NotEqual(424242, fav.Uid);
 		}
 		list.Dispose();
+		Directory.Delete(dir, true);
 	}
 
 	[Fact]
