@@ -149,4 +149,39 @@ public class ViewerTest
 		t.Start();
 		Assert.True(t.Join(10000));
 	}
+	[Fact]
+	public void ViewerShowsTheBroadcastAndSavesASnapshot()
+	{
+		XCamService.XCamServer server = new XCamService.XCamServer(null, null);
+		DispatcherState.connectionURL = "127.0.0.1:" + server.Start(0);
+		XCamServiceClient service = DispatcherState.service;
+		long ann = service.Register("ann", "a");
+		DispatcherState.UID = service.Register("bob", "b");
+		service.StartBroadcast(ann);
+		XCamViewer viewer = new XCamViewer(new WebCam { Uid = ann, Name = "ann", Online = true }, true);
+		while (!(bool)Get(viewer, "connected"))
+			Thread.Sleep(50);
+		MemoryStream jpeg = new MemoryStream();
+		new System.Drawing.Bitmap(20, 10).Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+		MemoryStream packed = new MemoryStream();
+		BinaryWriter w = new BinaryWriter(packed);
+		w.Write((byte)1); w.Write((short)jpeg.Length); w.Write(jpeg.ToArray());
+		service.SendFrames(ann, packed.ToArray());
+		while (((IList)Get(viewer, "frames")).Count == 0)
+			Thread.Sleep(50);
+		Fresh.Call(viewer, "timer1_Tick", null, EventArgs.Empty);
+		Assert.Equal(20, ((PictureBox)Get(viewer, "pictureBox1")).Image.Width);
+		Assert.Equal("Live Stream - ann", ((Label)Get(viewer, "statusLabel")).Text);
+
+		// The first snapshot's notice box is not wanted here.
+		typeof(XCamViewer).GetField("firstSnapshot", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Live-Media";
+		string[] before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
+		Click(viewer, "snapShotMenuItem_Click");
+		string shot = Assert.Single(System.Linq.Enumerable.Except(Directory.GetFiles(folder), before));
+		Click(viewer, "backMenuItem_Click");
+		server.Stop();
+		DispatcherState.connectionURL = String.Empty;
+		File.Delete(shot);
+	}
 }

@@ -540,7 +540,11 @@ namespace TeltaTo
 				// The clone is saved rather than the shown image, which the timer may swap at any
 				// tick.
 				Bitmap bmp = (Bitmap) pictureBox1.Image.Clone();
-				bmp.Save(fullPath, System.Drawing.Imaging.ImageFormat.Jpeg);
+				// Saved through a stream, so the path is the file system's own, as Directory's is.
+				using (FileStream file = File.Create(fullPath))
+				{
+					bmp.Save(file, System.Drawing.Imaging.ImageFormat.Jpeg);
+				}
 				if(firstSnapshot)
 				{
 					firstSnapshot=false;
