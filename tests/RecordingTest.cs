@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using IX_Cam_Recorder;
@@ -16,11 +15,6 @@ using Xunit;
 public class RecordingTest
 {
 	static readonly Color[] colors = { Color.Red, Color.Lime, Color.Blue };
-
-	static object Get(object o, string name)
-	{
-		return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-	}
 
 	static string dir;
 
@@ -46,21 +40,16 @@ public class RecordingTest
 		Environment.SetEnvironmentVariable("GPS_TRACK", Path.Combine(dir, "track"));
 	}
 
-	static void Tick(object form)
-	{
-		form.GetType().GetMethod("timer1_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
-	}
-
 	// Records frames, then returns the one recording's path.
 	static string Record(int frames)
 	{
 		DispatcherState.liveBroadcast = false;
 		BroadcasterView view = new BroadcasterView();
 		view.Show();
-		while ((int)Get(view, "frameCount") < frames) Thread.Sleep(100);
-		Tick(view);
-		Assert.StartsWith("Recording: ", ((Label)Get(view, "statusLabel")).Text);
-		Assert.NotNull(((PictureBox)Get(view, "pictureBox1")).Image);
+		while (Fresh.Get<int>(view, "frameCount") < frames) Thread.Sleep(100);
+		Fresh.Call(view, "timer1_Tick", null, EventArgs.Empty);
+		Assert.StartsWith("Recording: ", Fresh.Get<Label>(view, "statusLabel").Text);
+		Assert.NotNull(Fresh.Get<PictureBox>(view, "pictureBox1").Image);
 		view.Close();
 		view.Dispose();
 		string[] files = Directory.GetFiles(dir, "*.ixm", SearchOption.AllDirectories);
@@ -73,20 +62,20 @@ public class RecordingTest
 	{
 		PlaybackScreen ps = new PlaybackScreen();
 		ps.DoPlayback(file);
-		int n = (int)Get(ps, "nFrames");
+		int n = Fresh.Get<int>(ps, "nFrames");
 		Assert.True(n >= 4, "frames: " + n);
 		string[] shown = new string[n];
 		for (int i = 0; i < n; i++)
 		{
-			Tick(ps);
-			Assert.False((bool)Get(ps, "stop"), ((Label)Get(ps, "topLabel")).Text);
-			Color c = ((Bitmap)((PictureBox)Get(ps, "pictureBox1")).Image).GetPixel(88, 72);
+			Fresh.Call(ps, "timer1_Tick", null, EventArgs.Empty);
+			Assert.False(Fresh.Get<bool>(ps, "stop"), Fresh.Get<Label>(ps, "topLabel").Text);
+			Color c = ((Bitmap)Fresh.Get<PictureBox>(ps, "pictureBox1").Image).GetPixel(88, 72);
 			Color want = colors[i % 3];
 			Assert.True(Math.Abs(c.R - want.R) + Math.Abs(c.G - want.G) + Math.Abs(c.B - want.B) < 60, "frame " + i + ": " + c);
-			shown[i] = ((Label)Get(ps, "topLabel")).Text + " / " + ((Label)Get(ps, "bottomLabel")).Text;
+			shown[i] = Fresh.Get<Label>(ps, "topLabel").Text + " / " + Fresh.Get<Label>(ps, "bottomLabel").Text;
 		}
-		Tick(ps);
-		Assert.Equal("End of broadcast", ((Label)Get(ps, "topLabel")).Text);
+		Fresh.Call(ps, "timer1_Tick", null, EventArgs.Empty);
+		Assert.Equal("End of broadcast", Fresh.Get<Label>(ps, "topLabel").Text);
 		ps.Dispose();
 		return shown;
 	}
@@ -138,8 +127,8 @@ public class RecordingTest
 		new Bitmap(new MemoryStream(frame.Images, 3, BitConverter.ToInt16(frame.Images, 1))).Dispose();
 		service.BroadcastText(bob, ann, "hello there");
 		Thread.Sleep(1500);
-		Tick(view);
-		Assert.Equal("bob: hello there", ((Label)Get(view, "statusLabel")).Text);
+		Fresh.Call(view, "timer1_Tick", null, EventArgs.Empty);
+		Assert.Equal("bob: hello there", Fresh.Get<Label>(view, "statusLabel").Text);
 		view.Close();
 		view.Dispose();
 		Assert.Throws<Exception>(() => service.GetNextFrame(bob, ann, 5));

@@ -13,16 +13,6 @@ using Xunit;
 public class ViewerTest
 {
 
-	static object Get(object o, string field)
-	{
-		return o.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-	}
-
-	static void Click(object o, string handler)
-	{
-		o.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, new object[] { null, EventArgs.Empty });
-	}
-
 	/// <summary>
 	/// A 16-bit mono WAV of 8000 Hz whose samples are the bytes 0, 1, 2, ...
 	/// </summary>
@@ -49,10 +39,10 @@ public class ViewerTest
 		File.WriteAllBytes(mic, Wav(32000, out samples));
 		Environment.SetEnvironmentVariable("MIC_WAV", mic);
 		VoiceMessageScreen frm = new VoiceMessageScreen(5);
-		Click(frm, "recordMenuItem_Click");
+		Fresh.Call(frm, "recordMenuItem_Click", null, EventArgs.Empty);
 		File.Delete(mic);
 		Thread.Sleep(500);
-		Click(frm, "recordMenuItem_Click");
+		Fresh.Call(frm, "recordMenuItem_Click", null, EventArgs.Empty);
 
 		Assert.False(frm.Cancelled);
 		BinaryReader r = new BinaryReader(new MemoryStream(frm.AudioData));
@@ -85,9 +75,9 @@ public class ViewerTest
 		File.WriteAllBytes(mic, Wav(16000, out samples));
 		Environment.SetEnvironmentVariable("MIC_WAV", mic);
 		VoiceMessageScreen frm = new VoiceMessageScreen(5);
-		Click(frm, "recordMenuItem_Click");
+		Fresh.Call(frm, "recordMenuItem_Click", null, EventArgs.Empty);
 		File.Delete(mic);
-		Click(frm, "cancelMenuItem_Click");
+		Fresh.Call(frm, "cancelMenuItem_Click", null, EventArgs.Empty);
 		Assert.True(frm.Cancelled);
 		Assert.Null(frm.AudioData);
 	}
@@ -96,13 +86,13 @@ public class ViewerTest
 	public void ChatSendsTheLineButNotAnEmptyOne()
 	{
 		ChatScreen chat = new ChatScreen(new string[] { "new", "old" }, 5);
-		Assert.Equal("new\r\nold", ((TextBox)Get(chat, "historyTB")).Text);
-		Click(chat, "sendMenuItem_Click");
+		Assert.Equal("new\r\nold", Fresh.Get<TextBox>(chat, "historyTB").Text);
+		Fresh.Call(chat, "sendMenuItem_Click", null, EventArgs.Empty);
 		Assert.Null(chat.Message);
 
 		chat = new ChatScreen(new string[0], 5);
-		((TextBox)Get(chat, "messageTB")).Text = "hello";
-		Click(chat, "sendMenuItem_Click");
+		Fresh.Get<TextBox>(chat, "messageTB").Text = "hello";
+		Fresh.Call(chat, "sendMenuItem_Click", null, EventArgs.Empty);
 		Assert.Equal("hello", chat.Message);
 	}
 
@@ -118,10 +108,10 @@ public class ViewerTest
 		ArrayList favs = new ArrayList(db.Favorites);
 		IXCamList list = new IXCamList(favs, false, true);
 		list.Show();
-		ListView view = (ListView)Get(list, "listView1");
+		ListView view = Fresh.Get<ListView>(list, "listView1");
 		int rows = view.Items.Count;
 		view.Items[favs.IndexOf(cam)].Selected = true;
-		Click(list, "removeMenuItem_Click");
+		Fresh.Call(list, "removeMenuItem_Click", null, EventArgs.Empty);
 
 		Assert.Equal(rows - 1, view.Items.Count);
 		Assert.False(favs.Contains(cam));
@@ -159,7 +149,7 @@ public class ViewerTest
 		DispatcherState.UID = service.Register("bob", "b");
 		service.StartBroadcast(ann);
 		XCamViewer viewer = new XCamViewer(new WebCam { Uid = ann, Name = "ann", Online = true }, true);
-		while (!(bool)Get(viewer, "connected"))
+		while (!Fresh.Get<bool>(viewer, "connected"))
 			Thread.Sleep(50);
 		MemoryStream jpeg = new MemoryStream();
 		new System.Drawing.Bitmap(20, 10).Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -167,19 +157,19 @@ public class ViewerTest
 		BinaryWriter w = new BinaryWriter(packed);
 		w.Write((byte)1); w.Write((short)jpeg.Length); w.Write(jpeg.ToArray());
 		service.SendFrames(ann, packed.ToArray());
-		while (((IList)Get(viewer, "frames")).Count == 0)
+		while (Fresh.Get<IList>(viewer, "frames").Count == 0)
 			Thread.Sleep(50);
 		Fresh.Call(viewer, "timer1_Tick", null, EventArgs.Empty);
-		Assert.Equal(20, ((PictureBox)Get(viewer, "pictureBox1")).Image.Width);
-		Assert.Equal("Live Stream - ann", ((Label)Get(viewer, "statusLabel")).Text);
+		Assert.Equal(20, Fresh.Get<PictureBox>(viewer, "pictureBox1").Image.Width);
+		Assert.Equal("Live Stream - ann", Fresh.Get<Label>(viewer, "statusLabel").Text);
 
 		// The first snapshot's notice box is not wanted here.
 		typeof(XCamViewer).GetField("firstSnapshot", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		string folder = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "/Live-Media";
 		string[] before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
-		Click(viewer, "snapShotMenuItem_Click");
+		Fresh.Call(viewer, "snapShotMenuItem_Click", null, EventArgs.Empty);
 		string shot = Assert.Single(System.Linq.Enumerable.Except(Directory.GetFiles(folder), before));
-		Click(viewer, "backMenuItem_Click");
+		Fresh.Call(viewer, "backMenuItem_Click", null, EventArgs.Empty);
 		server.Stop();
 		DispatcherState.connectionURL = String.Empty;
 		File.Delete(shot);
