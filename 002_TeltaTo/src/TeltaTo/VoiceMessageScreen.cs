@@ -136,7 +136,6 @@ namespace TeltaTo
 				return;
 			}
 			recording = false;
-			timer1.Enabled = false;
 			AudioData = CreateWav(microphone.Stop());
 			Cancelled = false;
 			Close();
