@@ -20,7 +20,7 @@ public class DialogsTest : IDisposable
 	public DialogsTest()
 	{
 		// Register saves the account under ApplicationData: a temporary folder here.
-		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+		Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Fresh.Folder());
 		Database.GetInstance();
 		savedURL = DispatcherState.connectionURL;
 		DispatcherState.connectionURL = "127.0.0.1:" + server.Start(0);

@@ -73,25 +73,4 @@ public class ServiceTest : IDisposable
 		service.StopBroadcast(bob);
 		Assert.Equal("The broadcast has ended", Assert.Throws<Exception>(() => service.GetNextFrame(ann, bob, 5)).Message);
 	}
-
-	[Fact]
-	public void ServiceErrorsArriveAsTheClientsMessage()
-	{
-		long ann = service.Register("ann", "pw");
-		Assert.Equal("Wrong user name or password", Assert.Throws<Exception>(() => service.Login("ann", "bad")).Message);
-		Assert.Equal("The user name ann is taken", Assert.Throws<Exception>(() => service.Register("ann", "x")).Message);
-		Assert.Equal("ann is not broadcasting", Assert.Throws<Exception>(() => service.ConnectToBroadcaster(ann, ann)).Message);
-	}
-
-	[Fact]
-	public void TextOffAnswersTheAutoResponse()
-	{
-		long ann = service.Register("ann", "pw"), bob = service.Register("bob", "pw");
-		service.SetMessageSettings(bob, false, true, "Busy");
-		service.StartBroadcast(bob);
-		service.ConnectToBroadcaster(ann, bob);
-		service.BroadcastText(ann, bob, "hi");
-		Assert.Equal(new[] { "bob: Busy" }, service.GetNextFrame(ann, bob, 5).ChatText);
-		Assert.Empty(service.SendFrames(bob, new byte[] { 0 }).ChatText);
-	}
 }

@@ -92,6 +92,24 @@ public class StartupTest : IDisposable
 	}
 
 	[Fact]
+	public void TextTurnedOffAndSentAsMainUIDoesGetsTheAutoResponse()
+	{
+		DispatcherState.connectionURL = "127.0.0.1:" + port;
+		XCamServiceClient service = DispatcherState.service;
+		long ann = service.Register("ann", "a");
+		long bob = DispatcherState.UID = (long)Run(24, "bob", "b");
+		Database.GetInstance().AllowText = false;
+		Database.GetInstance().AutoResponse = "Busy";
+		// What MainUI runs when the broadcaster's settings view comes back Dirty.
+		Assert.Null(Run(7));
+		service.StartBroadcast(bob);
+		service.ConnectToBroadcaster(ann, bob);
+		service.BroadcastText(ann, bob, "hi");
+		Assert.Equal(new[] { "bob: Busy" }, service.GetNextFrame(ann, bob, 5).ChatText);
+		Assert.Empty(service.SendFrames(bob, new byte[] { 0 }).ChatText);
+	}
+
+	[Fact]
 	public void CancelReturnsFalseAndDropsTheLateResult()
 	{
 		// A gateway that takes the call and never answers.
