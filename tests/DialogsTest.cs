@@ -47,28 +47,11 @@ public class DialogsTest : IDisposable
 	}
 
 	/// <summary>
-	/// Runs a soft key's handler; a timer closes the message boxes it shows. Returns their number.
+	/// Runs a soft key's handler; the message boxes it shows are answered OK. Returns their number.
 	/// </summary>
 	private static int Click(Form form, Type type, string handler)
 	{
-		int boxes = 0;
-		Timer timer = new Timer();
-		timer.Interval = 200;
-		timer.Tick += delegate
-		{
-			foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
-			{
-				if (f.GetType().Assembly == typeof(Form).Assembly)
-				{
-					boxes++;
-					f.Close();
-				}
-			}
-		};
-		timer.Start();
-		type.GetMethod(handler, PRIVATE).Invoke(form, new object[] { null, EventArgs.Empty });
-		timer.Dispose();
-		return boxes;
+		return Fresh.Boxes(DialogResult.OK, delegate { type.GetMethod(handler, PRIVATE).Invoke(form, new object[] { null, EventArgs.Empty }); });
 	}
 
 	[Fact]

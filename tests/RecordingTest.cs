@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Threading;
@@ -98,6 +99,57 @@ public class RecordingTest
 		DispatcherState.useGps = false;
 		shown = Play(Record(4));
 		Assert.All(shown, s => Assert.StartsWith("Long: .0000 Lat: .0000", s));
+		Directory.Delete(dir, true);
+	}
+
+	[Fact]
+	public void UploadsARecordingAndReportsARefusal()
+	{
+		Setup();
+		DispatcherState.useGps = false;
+		FileInfo file = new FileInfo(Record(4));
+		XCamServer server = new XCamServer(null, null);
+		int port = server.Start(0);
+		// What http_proxy does for the recorder: the upload host reaches the stand-in.
+		System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("127.0.0.1", port);
+		DispatcherState.connectionURL = "127.0.0.1:" + port;
+		long ann = DispatcherState.service.Register("ann", "pw");
+		// ann's upload is stored; one for an account the service does not know is refused.
+		foreach (long uid in new long[] { ann, ann + 1 })
+		{
+			DispatcherState.UID = uid;
+			FileUploadProgressScreen fup = new FileUploadProgressScreen(file);
+			while (!Fresh.Get<bool>(fup, "done")) Thread.Sleep(100);
+			// The tick reports the result in a box and stops the timer.
+			Assert.Equal(1, Fresh.Boxes(DialogResult.OK, delegate { Fresh.Call(fup, "timer1_Tick", null, EventArgs.Empty); }));
+			Exception error = Fresh.Get<Exception>(fup, "uploadException");
+			Assert.Equal(uid == ann ? null : "Internet connect failed", error == null ? null : error.Message);
+			fup.Dispose();
+		}
+		ArrayList shared = DispatcherState.service.GetSharedFiles(ann, true);
+		Assert.Equal(file.Length, ((SharedFile)Assert.Single(shared)).Size);
+		server.Stop();
+		DispatcherState.connectionURL = String.Empty;
+		DispatcherState.UID = 0;
+		Directory.Delete(dir, true);
+	}
+
+	[Fact]
+	public void DeletesThePickedFileAfterTheSelectionIsCleared()
+	{
+		Setup();
+		DispatcherState.useGps = false;
+		string file = Record(4);
+		UploadScreen screen = new UploadScreen();
+		screen.Show();
+		ListView list = Fresh.Get<ListView>(screen, "listView1");
+		Assert.Single(list.Items);
+		list.Items[0].Selected = true;
+		list.Items[0].Selected = false;
+		Assert.Equal(1, Fresh.Boxes(DialogResult.Yes, delegate { Fresh.Call(screen, "DeleteMenuItem_Click", null, EventArgs.Empty); }));
+		Assert.False(File.Exists(file));
+		Assert.Empty(list.Items);
+		screen.Dispose();
 		Directory.Delete(dir, true);
 	}
 

@@ -156,6 +156,37 @@ public static class Fresh
 		TeltaTo.Database.GetInstance();
 	}
 
+	/// <summary>
+	/// Runs the action; a timer gives each message box it shows the answer. Returns their number.
+	/// </summary>
+	public static int Boxes(DialogResult answer, Action action)
+	{
+		int boxes = 0;
+		Timer timer = new Timer();
+		timer.Interval = 200;
+		timer.Tick += delegate
+		{
+			foreach (Form f in new System.Collections.Generic.List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+			{
+				if (f.GetType().Assembly == typeof(Form).Assembly)
+				{
+					boxes++;
+					f.DialogResult = answer;
+				}
+			}
+		};
+		timer.Start();
+		try
+		{
+			action();
+		}
+		finally
+		{
+			timer.Dispose();
+		}
+		return boxes;
+	}
+
 	public static T Get<T>(object target, string field)
 	{
 		return (T)target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);

@@ -91,31 +91,35 @@ namespace IX_Cam_Recorder
                 webRequest.ContentLength = selectedFile.Length;
                 webRequest.MediaType = "application/octet-stream";
 
-                System.IO.Stream stream = webRequest.GetRequestStream();
-                Stream reader = File.OpenRead(selectedFile.FullName);
-
-                uploadCount = 0;
-
-                byte[] read = new byte[4096];
-
-                int bytesRead = reader.Read(read, 0, read.Length);
-                // The Back menu sets stop. It is checked between 4096-byte chunks, so cancelling
-                // takes effect after the current Write returns.
-                while (bytesRead > 0 && stop == false)
+                // The file is closed first, then the request stream, also when a Write fails.
+                using (System.IO.Stream stream = webRequest.GetRequestStream())
+                using (Stream reader = File.OpenRead(selectedFile.FullName))
                 {
-                    // The count grows before Write, so a chunk shows as sent once it has been
-                    // read.
-                    this.uploadCount = this.uploadCount + bytesRead;
+                    uploadCount = 0;
 
-                    this.progressText = this.uploadCount + " / " + this.selectedFile.Length;
+                    byte[] read = new byte[4096];
+
+                    int bytesRead = reader.Read(read, 0, read.Length);
+                    // The Back menu sets stop. It is checked between 4096-byte chunks, so cancelling
+                    // takes effect after the current Write returns.
+                    while (bytesRead > 0 && stop == false)
+                    {
+                        // The count grows before Write, so a chunk shows as sent once it has been
+                        // read.
+                        this.uploadCount = this.uploadCount + bytesRead;
+
+                        this.progressText = this.uploadCount + " / " + this.selectedFile.Length;
 
 
-                    stream.Write(read, 0, bytesRead);
-                    bytesRead = reader.Read(read, 0, read.Length);
+                        stream.Write(read, 0, bytesRead);
+                        bytesRead = reader.Read(read, 0, read.Length);
+                    }
+                    stream.Flush();
+                    stream.Close();
+                    reader.Close();
                 }
-                stream.Flush();
-                stream.Close();
-                reader.Close();
+                // An error status from the server throws a WebException here.
+                webRequest.GetResponse().Close();
                 this.progressText = "File uploaded OK";
             }
 

@@ -206,25 +206,27 @@ namespace IX_Cam_Recorder
 			topLabel.Text = "Extracting GPS data...";
 			
 			try {
-				FileStream f = File.OpenRead(file);
-				BinaryReader r = new BinaryReader(f);
-				nFrames = r.ReadInt32();
-				// Only the array's length matters here, because the chars are read but not
-				// compared.
-				char[] fmtCode = new char[] {'i', 'x', '-', 'm'};
-				for (int i=0; i<fmtCode.Length; i++) {
-					r.ReadChar();
-				}
-				r.ReadString();
-				for (int i=0; i<nFrames; i++) {
-					int frameSize = r.ReadInt32();
-					f.Seek(frameSize, SeekOrigin.Current);
-				}
+				// The file is closed also when a read or seek throws.
+				using (FileStream f = File.OpenRead(file)) {
+					BinaryReader r = new BinaryReader(f);
+					nFrames = r.ReadInt32();
+					// Only the array's length matters here, because the chars are read but not
+					// compared.
+					char[] fmtCode = new char[] {'i', 'x', '-', 'm'};
+					for (int i=0; i<fmtCode.Length; i++) {
+						r.ReadChar();
+					}
+					r.ReadString();
+					for (int i=0; i<nFrames; i++) {
+						int frameSize = r.ReadInt32();
+						f.Seek(frameSize, SeekOrigin.Current);
+					}
 
-				gpsData = new byte[f.Length-f.Position];
-				f.Read(gpsData, 0, gpsData.Length);
-				r.Close();
-				f.Close();
+					gpsData = new byte[f.Length-f.Position];
+					f.Read(gpsData, 0, gpsData.Length);
+					r.Close();
+					f.Close();
+				}
 			
 				timer1.Enabled = true;
 
@@ -244,30 +246,37 @@ namespace IX_Cam_Recorder
 		/// </summary>
 		private void ShowNextFrame() {
 			try {
-				FileStream f = File.OpenRead(ixmFile);
-				BinaryReader r = new BinaryReader(f);
+				// The file is closed also when a read or the bitmap throws.
+				using (FileStream f = File.OpenRead(ixmFile)) {
+					BinaryReader r = new BinaryReader(f);
 
-				f.Seek(filePos, SeekOrigin.Begin);
-				
-				if (filePos == 0) {
-					nFrames = r.ReadInt32();
-					char[] fmtCode = new char[] {'i', 'x', '-', 'm'};
-					for (int i=0; i<fmtCode.Length; i++) {
-						r.ReadChar();
+					f.Seek(filePos, SeekOrigin.Begin);
+					
+					if (filePos == 0) {
+						nFrames = r.ReadInt32();
+						char[] fmtCode = new char[] {'i', 'x', '-', 'm'};
+						for (int i=0; i<fmtCode.Length; i++) {
+							r.ReadChar();
+						}
+						r.ReadString();
 					}
-					r.ReadString();
+
+					int frameSize = r.ReadInt32();
+					byte[] frameData = new byte[frameSize];
+					r.Read(frameData, 0, frameData.Length);
+
+					filePos = f.Position;
+					
+					MemoryStream ms = new MemoryStream(frameData);
+					// The frame shown before is released once the new one is in place.
+					Image shown = pictureBox1.Image;
+					pictureBox1.Image = new Bitmap(ms);
+					if (shown != null) {
+						shown.Dispose();
+					}
+					r.Close();
+					f.Close();
 				}
-
-				int frameSize = r.ReadInt32();
-				byte[] frameData = new byte[frameSize];
-				r.Read(frameData, 0, frameData.Length);
-
-				filePos = f.Position;
-				
-				MemoryStream ms = new MemoryStream(frameData);
-				pictureBox1.Image = new Bitmap(ms);
-				r.Close();
-				f.Close();
 				
 				ShowGPSData();
 
@@ -283,13 +292,14 @@ namespace IX_Cam_Recorder
 		/// <summary>
 		/// GPS records are an Int32 frame index followed by a byte count and that many doubles. The
 		/// scan restarts from the beginning every frame and keeps the last fix whose index is below
-		/// frameIndex. With no such fix it shows zeros. A fix needs at least three doubles.
+		/// frameIndex. With no such fix it shows zeros. A fix needs at least three doubles. The data
+		/// may end after a fix, or hold no bytes at all, without the end mark.
 		/// </summary>
 		private void ShowGPSData() {
 			MemoryStream s = new MemoryStream(gpsData);
 			BinaryReader r = new BinaryReader(s);
 
-			int pIndex = r.ReadInt32();
+			int pIndex = s.Length < 4 ? int.MaxValue : r.ReadInt32();
 			double[] fix = new double[] {0, 0, 0};
 			while (pIndex<frameIndex && s.Position<s.Length) {
 				int size = r.ReadByte();
@@ -297,7 +307,7 @@ namespace IX_Cam_Recorder
 				for (int i=0; i<fix.Length; i++) {
 					fix[i] = r.ReadDouble();
 				}
-				pIndex = r.ReadInt32();
+				pIndex = s.Position < s.Length ? r.ReadInt32() : int.MaxValue;
 
 			}
 

@@ -54,8 +54,7 @@ namespace IX_Cam_Recorder
 
 		/// <summary>
 		/// Only the first selected row is used. When the selection is cleared, selectedFile and the
-		/// enabled Menu keep the last pick, so the Menu actions always have a file once one has
-		/// been chosen.
+		/// enabled Menu keep the last pick, so the Menu actions have a file until it is deleted.
 		/// </summary>
 		private void listView1_SelectedIndexChanged(object sender, EventArgs e)
 		{
@@ -100,7 +99,7 @@ namespace IX_Cam_Recorder
 			
 			foreach (string file in ixmFileCollection) {
 				FileInfo f = new FileInfo(file);
-				string d = f.CreationTime.ToString("dd-MMM-yyyy hh:mm");
+				string d = f.CreationTime.ToString("dd-MMM-yyyy HH:mm");
 				ListViewItem lvi = new ListViewItem(d);
 				lvi.SubItems.Add(TeltaTo.DispatcherState.GetDataSizeString(f.Length));
 				lvi.Tag = f;
@@ -134,31 +133,35 @@ namespace IX_Cam_Recorder
 				webRequest.ContentLength = selectedFile.Length;
 				webRequest.MediaType = "application/octet-stream";
 
-				Stream s = webRequest.GetRequestStream();
-				FileStream f = File.OpenRead(selectedFile.FullName);
-
-				// set the count to 0
-				uploadCount = 0;
-
-				byte[] bytes = new byte[4096];
-				// read 4096 bytes from the file stream
-				int size = f.Read(bytes, 0, bytes.Length);
-
-				// The loop ends at end of file, or at the next chunk after Back sets stop.
-				while (size > 0 && !stop)
+				// The file is closed first, then the request stream, also when a Write fails.
+				using (Stream s = webRequest.GetRequestStream())
+				using (FileStream f = File.OpenRead(selectedFile.FullName))
 				{
-					// update the count
-					uploadCount += size;
-					// update the progress to the user
-					progressText = uploadCount + " / " + selectedFile.Length;
-					// write the bytes to the web service
-					s.Write(bytes, 0, size);
-					size = f.Read(bytes, 0, bytes.Length);
-				}
+					// set the count to 0
+					uploadCount = 0;
 
-				s.Flush();
-				s.Close();
-				f.Close();
+					byte[] bytes = new byte[4096];
+					// read 4096 bytes from the file stream
+					int size = f.Read(bytes, 0, bytes.Length);
+
+					// The loop ends at end of file, or at the next chunk after Back sets stop.
+					while (size > 0 && !stop)
+					{
+						// update the count
+						uploadCount += size;
+						// update the progress to the user
+						progressText = uploadCount + " / " + selectedFile.Length;
+						// write the bytes to the web service
+						s.Write(bytes, 0, size);
+						size = f.Read(bytes, 0, bytes.Length);
+					}
+
+					s.Flush();
+					s.Close();
+					f.Close();
+				}
+				// An error status from the server throws a WebException here.
+				webRequest.GetResponse().Close();
 
 				progressText = "File uploaded OK";
 
@@ -186,7 +189,7 @@ namespace IX_Cam_Recorder
 		}
 
 		/// <summary>
-		/// The Menu is only enabled after a row has been selected, so selectedFile is set here.
+		/// The Menu is only enabled while a row picked since the last delete remains, so selectedFile is set here.
 		/// </summary>
 		private void uploadMenuItem_Click_1(object sender, System.EventArgs e)
 		{
@@ -212,9 +215,17 @@ namespace IX_Cam_Recorder
 			MessageBoxButtons Buttons = MessageBoxButtons.YesNo;
 			DialogResult Result = MessageBox.Show(MsgBoxText, MsgBoxTitle, Buttons, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
 			if (Result == DialogResult.Yes){
-				// The file is removed from disk first, then its row at the first selected index.
+				// The file is removed from disk first, then its row, which may no longer be selected.
 				File.Delete(selectedFile.FullName);
-				listView1.Items.RemoveAt(listView1.SelectedIndices[0]);
+				foreach (ListViewItem lvi in listView1.Items) {
+					if (lvi.Tag == selectedFile) {
+						listView1.Items.Remove(lvi);
+						break;
+					}
+				}
+				// Play and Upload need a row picked again.
+				selectedFile = null;
+				mainMenuItem.Enabled = false;
 			}
 
 		}
