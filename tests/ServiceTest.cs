@@ -72,5 +72,9 @@ public class ServiceTest : IDisposable
 
 		service.StopBroadcast(bob);
 		Assert.Equal("The broadcast has ended", Assert.Throws<Exception>(() => service.GetNextFrame(ann, bob, 5)).Message);
+
+		// A float keeps its kind; a string array's null element, which the format can't hold, goes as "".
+		Assert.Equal(1.5f, Fenbelor.Mobile.Serializer.deserialize(Fenbelor.Mobile.Serializer.serialize(1.5f)));
+		Assert.Equal(new[] { "a", "" }, Fenbelor.Mobile.Serializer.deserialize(Fenbelor.Mobile.Serializer.serialize(new[] { "a", null })));
 	}
 }

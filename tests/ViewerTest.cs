@@ -156,11 +156,18 @@ public class ViewerTest
 		MemoryStream packed = new MemoryStream();
 		BinaryWriter w = new BinaryWriter(packed);
 		w.Write((byte)1); w.Write((short)jpeg.Length); w.Write(jpeg.ToArray());
-		service.SendFrames(ann, packed.ToArray());
-		while (Fresh.Get<IList>(viewer, "frames").Count == 0)
-			Thread.Sleep(50);
-		Fresh.Call(viewer, "timer1_Tick", null, EventArgs.Empty);
-		Assert.Equal(20, Fresh.Get<PictureBox>(viewer, "pictureBox1").Image.Width);
+		System.Drawing.Image first = null;
+		// The second frame replaces the first, which is released.
+		for (int i = 0; i < 2; i++)
+		{
+			service.SendFrames(ann, packed.ToArray());
+			while (Fresh.Get<IList>(viewer, "frames").Count == 0)
+				Thread.Sleep(50);
+			Fresh.Call(viewer, "timer1_Tick", null, EventArgs.Empty);
+			Assert.Equal(20, Fresh.Get<PictureBox>(viewer, "pictureBox1").Image.Width);
+			first = first ?? Fresh.Get<PictureBox>(viewer, "pictureBox1").Image;
+		}
+		Assert.Throws<ArgumentException>(() => first.Width);
 		Assert.Equal("Live Stream - ann", Fresh.Get<Label>(viewer, "statusLabel").Text);
 
 		// The first snapshot's notice box is not wanted here.
@@ -169,7 +176,21 @@ public class ViewerTest
 		string[] before = Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0];
 		Fresh.Call(viewer, "snapShotMenuItem_Click", null, EventArgs.Empty);
 		string shot = Assert.Single(System.Linq.Enumerable.Except(Directory.GetFiles(folder), before));
+
+		// Sends that the service refuses are told in the chat history, which the status line shows.
+		service.StopBroadcast(ann);
+		typeof(BaseCamViewerFrom).GetField("textMessage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer, "hi");
+		Fresh.Call(viewer, "SendTextMssage");
+		Assert.Equal("Text not sent: ann is not broadcasting", Fresh.Get<System.Collections.Generic.List<string>>(viewer, "chatHistory")[0]);
+		typeof(BaseCamViewerFrom).GetField("audioMessage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer, new byte[] { 1 });
+		Fresh.Call(viewer, "SendAudioMssage");
+		Assert.Equal("Voice not sent: ann is not broadcasting", Fresh.Get<System.Collections.Generic.List<string>>(viewer, "chatHistory")[0]);
 		Fresh.Call(viewer, "backMenuItem_Click", null, EventArgs.Empty);
+
+		// A cam that is not public can't be reported.
+		XCamViewer friend = new XCamViewer(new WebCam { Uid = ann, Name = "ann" }, false);
+		Assert.DoesNotContain(Fresh.Get<MenuItem>(friend, "reportUserMenuItem"), System.Linq.Enumerable.Cast<MenuItem>(Fresh.Get<MenuItem>(friend, "menuItem1").MenuItems));
+		Fresh.Call(friend, "backMenuItem_Click", null, EventArgs.Empty);
 		server.Stop();
 		DispatcherState.connectionURL = String.Empty;
 		File.Delete(shot);

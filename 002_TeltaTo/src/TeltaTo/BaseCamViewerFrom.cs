@@ -83,8 +83,7 @@ namespace TeltaTo
 		/// </summary>
 		protected void SendAudioMssage()
 		{
-			// Failures are only written to the console; the user is never told that a message was
-			// not sent.
+			// A failure goes into the chat history, so the status line tells the user.
 			try
 			{
                 //Zip the audio
@@ -96,6 +95,7 @@ namespace TeltaTo
 			catch (Exception e)
 			{
 				Console.WriteLine(e);
+				AddChat(new String[] { "Voice not sent: " + e.Message });
 			}				
 		}
 
@@ -113,6 +113,7 @@ namespace TeltaTo
 			catch (Exception e)
 			{
 				Console.WriteLine(e);
+				AddChat(new String[] { "Text not sent: " + e.Message });
 			}						
 		}
 	}

@@ -318,7 +318,12 @@ namespace TeltaTo
 			if (frame != null && frame != shownFrame)
 			{
 				shownFrame = frame;
+				Image shown = pictureBox1.Image;
 				pictureBox1.Image = new Bitmap(new MemoryStream(frame));
+				if (shown != null)
+				{
+					shown.Dispose();
+				}
 			}
 
 			// The newest chat line replaces the frame count, cut like the viewer's.

@@ -337,7 +337,8 @@ namespace TeltaTo {
 
       // Checked after the increment, so with the 1 second interval a poll starts at ticks 30, 60
       // and so on.
-      if (timerCounter % 30 == 0 && !paused) {
+      // A poll that is still running is not joined by a second one.
+      if (timerCounter % 30 == 0 && !paused && backgroundThread == null) {
         backgroundThread = new Thread(new ThreadStart(BackgroundTask));
         backgroundThread.IsBackground = true;
         backgroundThread.Start();
@@ -510,6 +511,7 @@ namespace TeltaTo {
       HelpView w = new HelpView();
       w.Owner = this;
       w.ShowDialog();
+      w.Dispose();
     }
 
     private void aboutMenuItem_Click(object sender, System.EventArgs e) {
@@ -584,8 +586,10 @@ namespace TeltaTo {
       listView1.Visible = true;
       listView1.Focus();
       Menu = this.mainMenu1;
-      // Polls at once instead of waiting 30 ticks for the first counts.
-      new Thread(new ThreadStart(BackgroundTask)).Start();
+      // Polls at once instead of waiting 30 ticks for the first counts; exit aborts it like the others.
+      backgroundThread = new Thread(new ThreadStart(BackgroundTask));
+      backgroundThread.IsBackground = true;
+      backgroundThread.Start();
     }
 
     private void liveUpdateMenuItem_Click(object sender, EventArgs e) {

@@ -329,7 +329,11 @@ namespace TeltaTo
 									MemoryStream imageBuf = new MemoryStream(data);
 									imageBuf.Seek(0, SeekOrigin.Begin);
 									Bitmap bitmap = new Bitmap(imageBuf);
-									frames.Add(bitmap);
+									// The timer takes frames out on the UI thread.
+									lock (frames)
+									{
+										frames.Add(bitmap);
+									}
 
 									imageBuf.Close();
 								}
@@ -464,9 +468,17 @@ namespace TeltaTo
 					}
 				}
 
-				// Frames are shown first in, first out.
-				pictureBox1.Image = frames[0];
-				frames.RemoveAt(0);
+				// Frames are shown first in, first out; the frame shown before is released.
+				Image shown = pictureBox1.Image;
+				lock (frames)
+				{
+					pictureBox1.Image = frames[0];
+					frames.RemoveAt(0);
+				}
+				if (shown != null)
+				{
+					shown.Dispose();
+				}
 
 
 				if (sessionType == 1)
@@ -539,7 +551,7 @@ namespace TeltaTo
 				String fullPath = folder + @"\snapshot" + index + ".jpg";
 				// The clone is saved rather than the shown image, which the timer may swap at any
 				// tick.
-				Bitmap bmp = (Bitmap) pictureBox1.Image.Clone();
+				using (Bitmap bmp = (Bitmap) pictureBox1.Image.Clone())
 				// Saved through a stream, so the path is the file system's own, as Directory's is.
 				using (FileStream file = File.Create(fullPath))
 				{

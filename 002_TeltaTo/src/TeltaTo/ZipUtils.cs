@@ -10,30 +10,34 @@ namespace TeltaTo
 	{
 		public static void ZipFiles(string[] files, string target)
 		{
-			FileStream zipFile = File.OpenWrite(target);
+			// Create truncates an older, longer file of the same name.
+			FileStream zipFile = File.Create(target);
 			Crc32 crc32Gen = new Crc32();
-			ZipOutputStream zipOutStream = new ZipOutputStream(zipFile);
-			zipOutStream.SetLevel(9);
-			for (int i = 0; i < files.Length; i++)
+			// Closing the zip stream closes the file, also when an input file can't be read.
+			using (ZipOutputStream zipOutStream = new ZipOutputStream(zipFile))
 			{
-				FileInfo info = new FileInfo(files[i]);
-				ZipEntry entry = new ZipEntry(info.Name);
-				entry.DateTime = DateTime.Now;
-				zipOutStream.PutNextEntry(entry);
-
-				byte[] buffer = new byte[4096];
-				using (FileStream fStream = File.OpenRead(files[i]))
+				zipOutStream.SetLevel(9);
+				for (int i = 0; i < files.Length; i++)
 				{
-					int sourceBytes;
-					do
+					FileInfo info = new FileInfo(files[i]);
+					ZipEntry entry = new ZipEntry(info.Name);
+					entry.DateTime = DateTime.Now;
+					zipOutStream.PutNextEntry(entry);
+
+					byte[] buffer = new byte[4096];
+					using (FileStream fStream = File.OpenRead(files[i]))
 					{
-						sourceBytes = fStream.Read(buffer, 0, buffer.Length);
-						zipOutStream.Write(buffer, 0, sourceBytes);
-					} while (sourceBytes > 0);
+						int sourceBytes;
+						do
+						{
+							sourceBytes = fStream.Read(buffer, 0, buffer.Length);
+							zipOutStream.Write(buffer, 0, sourceBytes);
+						} while (sourceBytes > 0);
+					}
 				}
+				zipOutStream.Finish();
+				zipOutStream.Close();
 			}
-			zipOutStream.Finish();
-			zipOutStream.Close();
 		}
 
 		public static byte[] Compress(byte[] inData)

@@ -113,6 +113,11 @@ namespace Fenbelor.Mobile
                 bw.Write(STRING);
                 bw.Write((string)obj);
             }
+            else if (obj is float)
+            {
+                bw.Write(FLOAT);
+                bw.Write((float)obj);
+            }
             else if (obj is double)
             {
                 bw.Write(DOUBLE);
@@ -338,8 +343,9 @@ namespace Fenbelor.Mobile
                 int length = array.Length;
 
                 stream.Write(length);
+                // The format has no null element: it goes as an empty string.
                 for (int i = 0; i < length; i++)
-                    stream.Write(array[i]);
+                    stream.Write(array[i] ?? String.Empty);
             }
             else if (obj is double[])
             {
@@ -495,7 +501,9 @@ namespace Fenbelor.Mobile
                 if (isSystemType(pr.PropertyType))
                 {
                     object val = Serializer.deserialize(ms, null);
-                    t.InvokeMember("set_" + pr.Name, BindingFlags.InvokeMethod, null, t_instance, new object[] { val });
+                    // A read-only property is sent too; its value is read and dropped.
+                    if (pr.CanWrite)
+                        t.InvokeMember("set_" + pr.Name, BindingFlags.InvokeMethod, null, t_instance, new object[] { val });
                 }
             }
             return t_instance;

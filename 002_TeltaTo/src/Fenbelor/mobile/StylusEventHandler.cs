@@ -43,6 +43,7 @@ namespace Fenbelor.mobile
     private void listView_ItemActivate(object sender,EventArgs e) {
       if (ignoreEvents) {
         ignoreEvents = false;
+        return;
       }
       // The handler reads the first selected index, so it only runs when exactly one item is
       // selected.
