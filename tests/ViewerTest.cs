@@ -180,10 +180,10 @@ public class ViewerTest
 		// Sends that the service refuses are told in the chat history, which the status line shows.
 		service.StopBroadcast(ann);
 		typeof(BaseCamViewerFrom).GetField("textMessage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer, "hi");
-		Fresh.Call(viewer, "SendTextMssage");
+		Fresh.Call(viewer, "SendTextMessage");
 		Assert.Equal("Text not sent: ann is not broadcasting", Fresh.Get<System.Collections.Generic.List<string>>(viewer, "chatHistory")[0]);
 		typeof(BaseCamViewerFrom).GetField("audioMessage", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(viewer, new byte[] { 1 });
-		Fresh.Call(viewer, "SendAudioMssage");
+		Fresh.Call(viewer, "SendAudioMessage");
 		Assert.Equal("Voice not sent: ann is not broadcasting", Fresh.Get<System.Collections.Generic.List<string>>(viewer, "chatHistory")[0]);
 		Fresh.Call(viewer, "backMenuItem_Click", null, EventArgs.Empty);
 

@@ -55,7 +55,7 @@ namespace TeltaTo
 				// The text goes through a field because the thread start takes no argument.
 				// Sending on its own thread keeps the service call off the UI thread.
 				textMessage = chat.Message;
-				new Thread(SendTextMssage).Start();                
+				new Thread(SendTextMessage).Start();                
 			}
 		}
 
@@ -74,14 +74,14 @@ namespace TeltaTo
 			//Check if the user wants to send a audio
 			if (!frm.Cancelled)
 			{
-                new Thread(SendAudioMssage).Start();                
+                new Thread(SendAudioMessage).Start();                
 			}
 		}		
 
 		/// <summary>
 		/// Send an voice message
 		/// </summary>
-		protected void SendAudioMssage()
+		protected void SendAudioMessage()
 		{
 			// A failure goes into the chat history, so the status line tells the user.
 			try
@@ -102,7 +102,7 @@ namespace TeltaTo
 		/// <summary>
 		/// Send a text message
 		/// </summary>
-		protected void SendTextMssage()
+		protected void SendTextMessage()
 		{
 			try
 			{

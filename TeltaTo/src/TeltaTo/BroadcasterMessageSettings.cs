@@ -10,7 +10,7 @@ namespace TeltaTo
         private MenuItem cancelMenuItem;
         private MenuItem saveMenuItem;
         private CheckBox allowTextCB;
-        private CheckBox allowVoiceTB;
+        private CheckBox allowVoiceCB;
         private Label label1;
         private TextBox autoResponseTB;
 
@@ -39,7 +39,7 @@ namespace TeltaTo
             this.cancelMenuItem = new System.Windows.Forms.MenuItem();
             this.saveMenuItem = new System.Windows.Forms.MenuItem();
             this.allowTextCB = new System.Windows.Forms.CheckBox();
-            this.allowVoiceTB = new System.Windows.Forms.CheckBox();
+            this.allowVoiceCB = new System.Windows.Forms.CheckBox();
             this.label1 = new System.Windows.Forms.Label();
             this.autoResponseTB = new System.Windows.Forms.TextBox();
             this.SuspendLayout();
@@ -69,15 +69,15 @@ namespace TeltaTo
             this.allowTextCB.TabIndex = 0;
             this.allowTextCB.Text = "Show text messages";
             // 
-            // allowVoiceTB
+            // allowVoiceCB
             // 
-            this.allowVoiceTB.Checked = true;
-            this.allowVoiceTB.CheckState = System.Windows.Forms.CheckState.Checked;
-            this.allowVoiceTB.Location = new System.Drawing.Point(4, 33);
-            this.allowVoiceTB.Name = "allowVoiceTB";
-            this.allowVoiceTB.Size = new System.Drawing.Size(152, 22);
-            this.allowVoiceTB.TabIndex = 1;
-            this.allowVoiceTB.Text = "Play Live Talk messages";
+            this.allowVoiceCB.Checked = true;
+            this.allowVoiceCB.CheckState = System.Windows.Forms.CheckState.Checked;
+            this.allowVoiceCB.Location = new System.Drawing.Point(4, 33);
+            this.allowVoiceCB.Name = "allowVoiceCB";
+            this.allowVoiceCB.Size = new System.Drawing.Size(152, 22);
+            this.allowVoiceCB.TabIndex = 1;
+            this.allowVoiceCB.Text = "Play Live Talk messages";
             // 
             // label1
             // 
@@ -104,7 +104,7 @@ namespace TeltaTo
             this.ClientSize = new System.Drawing.Size(176, 180);
             this.Controls.Add(this.autoResponseTB);
             this.Controls.Add(this.label1);
-            this.Controls.Add(this.allowVoiceTB);
+            this.Controls.Add(this.allowVoiceCB);
             this.Controls.Add(this.allowTextCB);
             this.Menu = this.mainMenu1;
             this.Name = "BroadcasterMessageSettings";
@@ -129,7 +129,7 @@ namespace TeltaTo
 			database = Database.GetInstance();
 			// Stored settings replace the designer defaults.
 			allowTextCB.Checked = database.AllowText;
-			allowVoiceTB.Checked = database.AllowVoice;
+			allowVoiceCB.Checked = database.AllowVoice;
 			autoResponseTB.Text = database.AutoResponse;
 		}
 
@@ -143,7 +143,7 @@ namespace TeltaTo
 			// Values go into the shared Database before Save. If Save throws, memory keeps the new
 			// values but they are not stored.
 			database.AllowText = allowTextCB.Checked;
-			database.AllowVoice = allowVoiceTB.Checked;
+			database.AllowVoice = allowVoiceCB.Checked;
 			database.AutoResponse = autoResponseTB.Text;
 			try
 			{

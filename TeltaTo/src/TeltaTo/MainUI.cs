@@ -28,7 +28,7 @@ namespace TeltaTo {
     private System.Windows.Forms.Timer timer1;
     private System.Windows.Forms.MenuItem helpMenuItem;
     private System.Windows.Forms.MenuItem aboutMenuItem;
-    private System.Windows.Forms.MenuItem inviteFromEmailMenuItem;
+    private System.Windows.Forms.MenuItem inviteMenuItem;
     private System.Windows.Forms.MenuItem inviteByEmailMenuItem;
     private System.Windows.Forms.MenuItem inviteBySmsMenuItem;
     private System.Windows.Forms.Timer splashTimer;
@@ -91,7 +91,7 @@ namespace TeltaTo {
       this.exitMenuItem = new System.Windows.Forms.MenuItem();
       this.menuItem1 = new System.Windows.Forms.MenuItem();
       this.helpMenuItem = new System.Windows.Forms.MenuItem();
-      this.inviteFromEmailMenuItem = new System.Windows.Forms.MenuItem();
+      this.inviteMenuItem = new System.Windows.Forms.MenuItem();
       this.inviteByEmailMenuItem = new System.Windows.Forms.MenuItem();
       this.inviteBySmsMenuItem = new System.Windows.Forms.MenuItem();
       this.aboutMenuItem = new System.Windows.Forms.MenuItem();
@@ -118,7 +118,7 @@ namespace TeltaTo {
       // menuItem1
       // 
       this.menuItem1.MenuItems.Add(this.helpMenuItem);
-      this.menuItem1.MenuItems.Add(this.inviteFromEmailMenuItem);
+      this.menuItem1.MenuItems.Add(this.inviteMenuItem);
       this.menuItem1.MenuItems.Add(this.liveUpdateMenuItem);
       this.menuItem1.MenuItems.Add(this.aboutMenuItem);
       this.menuItem1.Text = "Menu";
@@ -128,12 +128,12 @@ namespace TeltaTo {
       this.helpMenuItem.Text = "Help";
       this.helpMenuItem.Click += new System.EventHandler(this.helpMenuItem_Click);
       // 
-      // inviteFromEmailMenuItem
+      // inviteMenuItem
       // 
-      this.inviteFromEmailMenuItem.MenuItems.Add(this.inviteByEmailMenuItem);
-      this.inviteFromEmailMenuItem.MenuItems.Add(this.inviteBySmsMenuItem);
-      this.inviteFromEmailMenuItem.Text = "Tell a friend";
-      this.inviteFromEmailMenuItem.Click += new System.EventHandler(this.inviteFromEmailMenuItem_Click);
+      this.inviteMenuItem.MenuItems.Add(this.inviteByEmailMenuItem);
+      this.inviteMenuItem.MenuItems.Add(this.inviteBySmsMenuItem);
+      this.inviteMenuItem.Text = "Tell a friend";
+      this.inviteMenuItem.Click += new System.EventHandler(this.inviteMenuItem_Click);
       // 
       // inviteByEmailMenuItem
       // 
@@ -518,7 +518,7 @@ namespace TeltaTo {
       TeltaTo.AboutBox.ShowAbout(this);
     }
 
-    private void inviteFromEmailMenuItem_Click(object sender, System.EventArgs e) {
+    private void inviteMenuItem_Click(object sender, System.EventArgs e) {
     }
 
     private void inviteByEmailMenuItem_Click(object sender, System.EventArgs e) {

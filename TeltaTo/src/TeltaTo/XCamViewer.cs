@@ -26,11 +26,11 @@ namespace TeltaTo
 		private System.Windows.Forms.Timer timer1;
 		private MenuItem menuItem1;
 		private MenuItem chatMnuItem;
-		private MenuItem voidMenuItem;
+		private MenuItem voiceMenuItem;
 		private MenuItem snapShotMenuItem;
 		private MenuItem stretchImageMenuItem;
 		private MenuItem addFavoriteMenuItem;
-		private MenuItem shredFilesMenuItem;
+		private MenuItem sharedFilesMenuItem;
 		private MenuItem reportUserMenuItem;
 		private MenuItem menuItem2;
 		private MenuItem menuItem3;
@@ -75,9 +75,9 @@ namespace TeltaTo
             this.backMenuItem = new System.Windows.Forms.MenuItem();
             this.menuItem1 = new System.Windows.Forms.MenuItem();
             this.chatMnuItem = new System.Windows.Forms.MenuItem();
-            this.voidMenuItem = new System.Windows.Forms.MenuItem();
+            this.voiceMenuItem = new System.Windows.Forms.MenuItem();
             this.addFavoriteMenuItem = new System.Windows.Forms.MenuItem();
-            this.shredFilesMenuItem = new System.Windows.Forms.MenuItem();
+            this.sharedFilesMenuItem = new System.Windows.Forms.MenuItem();
             this.snapShotMenuItem = new System.Windows.Forms.MenuItem();
             this.stretchImageMenuItem = new System.Windows.Forms.MenuItem();
             this.reportUserMenuItem = new System.Windows.Forms.MenuItem();
@@ -102,10 +102,10 @@ namespace TeltaTo
             // menuItem1
             // 
             this.menuItem1.MenuItems.Add(this.chatMnuItem);
-            this.menuItem1.MenuItems.Add(this.voidMenuItem);
+            this.menuItem1.MenuItems.Add(this.voiceMenuItem);
             this.menuItem1.MenuItems.Add(this.menuItem2);
             this.menuItem1.MenuItems.Add(this.addFavoriteMenuItem);
-            this.menuItem1.MenuItems.Add(this.shredFilesMenuItem);
+            this.menuItem1.MenuItems.Add(this.sharedFilesMenuItem);
             this.menuItem1.MenuItems.Add(this.snapShotMenuItem);
             this.menuItem1.MenuItems.Add(this.menuItem3);
             this.menuItem1.MenuItems.Add(this.stretchImageMenuItem);
@@ -118,20 +118,20 @@ namespace TeltaTo
             this.chatMnuItem.Text = "Chat";
             this.chatMnuItem.Click += new System.EventHandler(this.chatMnuItem_Click);
             // 
-            // voidMenuItem
+            // voiceMenuItem
             // 
-            this.voidMenuItem.Text = "Live Talk";
-            this.voidMenuItem.Click += new System.EventHandler(this.voidMenuItem_Click);
+            this.voiceMenuItem.Text = "Live Talk";
+            this.voiceMenuItem.Click += new System.EventHandler(this.voiceMenuItem_Click);
             // 
             // addFavoriteMenuItem
             // 
             this.addFavoriteMenuItem.Text = "Add to favorites";
             this.addFavoriteMenuItem.Click += new System.EventHandler(this.addFavoriteMenuItem_Click);
             // 
-            // shredFilesMenuItem
+            // sharedFilesMenuItem
             // 
-            this.shredFilesMenuItem.Text = "Shared files...";
-            this.shredFilesMenuItem.Click += new System.EventHandler(this.shredFilesMenuItem_Click);
+            this.sharedFilesMenuItem.Text = "Shared files...";
+            this.sharedFilesMenuItem.Click += new System.EventHandler(this.sharedFilesMenuItem_Click);
             // 
             // snapShotMenuItem
             // 
@@ -516,7 +516,7 @@ namespace TeltaTo
 		/// </summary>
 		/// <param name="sender"></param>
 		/// <param name="e"></param>
-		private void voidMenuItem_Click(object sender, EventArgs e)
+		private void voiceMenuItem_Click(object sender, EventArgs e)
 		{
 			ShowVoiceRecorder();
 		}
@@ -604,7 +604,7 @@ namespace TeltaTo
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void shredFilesMenuItem_Click(object sender, EventArgs e)
+        private void sharedFilesMenuItem_Click(object sender, EventArgs e)
         {
             // The stream pauses while the file dialog is up. The finally block resumes it on every
             // return path.

@@ -70,21 +70,21 @@ namespace Fenbelor.Mobile
             string[] gateWayStrArr = gateway.Split(':');
             Uri uri = new System.Uri("http://" + gateWayStrArr[0]+":"+gateWayStrArr[1]+"/");
 
-            HttpWebRequest rest = (HttpWebRequest)WebRequest.Create(uri);
-            rest.Method = "POST";
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
+            request.Method = "POST";
 
-            rest.ContentType = "application/octet-stream";
-            rest.ContentLength = data.Length;
-            rest.UserAgent = "IX-M";
+            request.ContentType = "application/octet-stream";
+            request.ContentLength = data.Length;
+            request.UserAgent = "IX-M";
             if(useSockets)
-              rest.Headers.Add("ix-m-type","socket");
+              request.Headers.Add("ix-m-type","socket");
             
-            Stream str = rest.GetRequestStream();
+            Stream str = request.GetRequestStream();
             str.Write(data, 0, data.Length);
             str.Close();
 	    outData += data.Length;
                
-            HttpWebResponse resp = (HttpWebResponse)rest.GetResponse();
+            HttpWebResponse resp = (HttpWebResponse)request.GetResponse();
             Int64 length = resp.ContentLength;
 	    inData += length;
             byte[] result = new byte[4096];
