@@ -97,9 +97,9 @@ namespace IX_Cam_Recorder
                 {
                     uploadCount = 0;
 
-                    byte[] read = new byte[4096];
+                    byte[] buffer = new byte[4096];
 
-                    int bytesRead = reader.Read(read, 0, read.Length);
+                    int bytesRead = reader.Read(buffer, 0, buffer.Length);
                     // The Back menu sets stop. It is checked between 4096-byte chunks, so cancelling
                     // takes effect after the current Write returns.
                     while (bytesRead > 0 && stop == false)
@@ -111,8 +111,8 @@ namespace IX_Cam_Recorder
                         this.progressText = this.uploadCount + " / " + this.selectedFile.Length;
 
 
-                        stream.Write(read, 0, bytesRead);
-                        bytesRead = reader.Read(read, 0, read.Length);
+                        stream.Write(buffer, 0, bytesRead);
+                        bytesRead = reader.Read(buffer, 0, buffer.Length);
                     }
                     stream.Flush();
                     stream.Close();

@@ -120,7 +120,7 @@ namespace IX_Cam_Recorder
 			// 
 			this.stretchMenuItem.Checked = true;
 			this.stretchMenuItem.Text = "Stretch image";
-			this.stretchMenuItem.Click += new System.EventHandler(this.menuItem2_Click);
+			this.stretchMenuItem.Click += new System.EventHandler(this.stretchMenuItem_Click);
 			// 
 			// topLabel
 			// 
@@ -358,7 +358,7 @@ namespace IX_Cam_Recorder
 			timer1.Enabled = true;
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void stretchMenuItem_Click(object sender, System.EventArgs e)
 		{
 			// The checkmark and SizeMode are toggled separately. They start in agreement (checked,
 			// StretchImage).

@@ -72,7 +72,7 @@ namespace IX_Cam_Recorder
 			this.mainMenuItem.MenuItems.Add(this.gpsMenuItem);
 			this.mainMenuItem.MenuItems.Add(this.uploadMenuItem);
 			this.mainMenuItem.Text = "Menu";
-			this.mainMenuItem.Click += new System.EventHandler(this.startMenuItem_Click);
+			this.mainMenuItem.Click += new System.EventHandler(this.mainMenuItem_Click);
 			// 
 			// recordMenuItem
 			// 
@@ -129,7 +129,7 @@ namespace IX_Cam_Recorder
 			}
 		}
 
-		private void startMenuItem_Click(object sender, EventArgs e)
+		private void mainMenuItem_Click(object sender, EventArgs e)
 		{
 
 		}

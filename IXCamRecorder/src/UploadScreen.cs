@@ -121,9 +121,9 @@ namespace IX_Cam_Recorder
 			try
 			{
 
-				long secondsSinceEpoch = DateTime.Now.Ticks;
+				long stamp = DateTime.Now.Ticks;
 
-				string strUrl = @"http://www.livemedia.example/gps-beta/BroadcastUploadHandler.ashx?buid=" + TeltaTo.DispatcherState.UID + "&t=" + secondsSinceEpoch;
+				string strUrl = @"http://www.livemedia.example/gps-beta/BroadcastUploadHandler.ashx?buid=" + TeltaTo.DispatcherState.UID + "&t=" + stamp;
 				Uri uri = new Uri(strUrl);
 				HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(uri);
 				// 900000 ms is a 15-minute timeout.
@@ -191,7 +191,7 @@ namespace IX_Cam_Recorder
 		/// <summary>
 		/// The Menu is only enabled while a row picked since the last delete remains, so selectedFile is set here.
 		/// </summary>
-		private void uploadMenuItem_Click_1(object sender, System.EventArgs e)
+		private void uploadMenuItem_Click(object sender, System.EventArgs e)
 		{
 			FileUploadProgressScreen fup = new FileUploadProgressScreen(selectedFile);
 			fup.Owner = this;
@@ -284,7 +284,7 @@ namespace IX_Cam_Recorder
 			// uploadMenuItem
 			// 
 			this.uploadMenuItem.Text = "Upload file";
-			this.uploadMenuItem.Click += new System.EventHandler(this.uploadMenuItem_Click_1);
+			this.uploadMenuItem.Click += new System.EventHandler(this.uploadMenuItem_Click);
 			// 
 			// previewMenuItem
 			// 
