@@ -52,7 +52,7 @@ namespace IX_Cam_Recorder
             float wholeFile = selectedFile.Length;
             // For example, 2048 of 8192 bytes sent gives 25. Values above the bar's Maximum are
             // skipped.
-            int percentage = (int)(((count) / wholeFile) * 100f);
+            int percentage = (int)((count / wholeFile) * 100f);
             if (percentage <= progressBar1.Maximum)
             {
                 progressBar1.Value = percentage;

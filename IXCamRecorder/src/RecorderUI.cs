@@ -119,7 +119,7 @@ namespace IX_Cam_Recorder
 			//
 			InitializeComponent();
 			
-			Database db = Database.GetInstance();
+			Database.GetInstance();
 			
 			// A null property value counts as no external camera. It only triggers a warning; the
 			// app still opens.

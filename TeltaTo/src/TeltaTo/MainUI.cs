@@ -375,7 +375,6 @@ namespace TeltaTo {
     }
 
     private void MainUI_KeyDown(object sender, KeyEventArgs e) {
-      Keys key = e.KeyCode;
       if (e.KeyCode == Keys.Return) {
         if (listView1.SelectedIndices.Count == 0) {
           return;

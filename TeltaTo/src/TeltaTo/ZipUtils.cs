@@ -12,7 +12,6 @@ namespace TeltaTo
 		{
 			// Create truncates an older, longer file of the same name.
 			FileStream zipFile = File.Create(target);
-			Crc32 crc32Gen = new Crc32();
 			// Closing the zip stream closes the file, also when an input file can't be read.
 			using (ZipOutputStream zipOutStream = new ZipOutputStream(zipFile))
 			{
